@@ -1,0 +1,12 @@
+namespace Boost
+{
+	/// <summary>
+	/// Horizontal alignment choices: Middle, Left or Right.
+	/// </summary>
+	enum Anchor
+	{
+		Middle,
+		Left,
+		Right
+	}
+}

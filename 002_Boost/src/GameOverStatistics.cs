@@ -1,0 +1,12 @@
+namespace Boost
+{
+	/// <summary>
+	/// None means no statistics are shown.
+	/// </summary>
+	enum GameOverStatistics
+	{
+		None,
+		WinLoss,
+		Gates
+	}
+}

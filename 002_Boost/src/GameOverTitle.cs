@@ -1,0 +1,13 @@
+namespace Boost
+{
+	/// <summary>
+	/// None means no title is shown.
+	/// </summary>
+	enum GameOverTitle
+	{
+		None,
+		Winner,
+		GameOver,
+		Logo
+	}
+}
