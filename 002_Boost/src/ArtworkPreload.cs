@@ -9,7 +9,6 @@ using Boost.Engine.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Boost.Engine.Timing;
 
 namespace Boost
 {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Boost.Engine.Debugging;
 using Boost.Engine.Loading;
 using Boost.Engine.Lifetime;
 using ProjectMercury;

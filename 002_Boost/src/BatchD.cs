@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Boost.Engine.Debugging;
 using Boost.Engine.Loading;
 using Boost.Engine.Lifetime;
 

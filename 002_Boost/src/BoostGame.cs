@@ -1,10 +1,6 @@
 using System;
 using Boost.Engine;
-using Boost.Engine.Content;
-using Boost.Engine.Exceptions;
 using Boost.Engine.Lifetime;
-using Boost.Engine.Loading.Curves;
-using Boost.Engine.Loading.Tables;
 using Boost.Engine.Rendering;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;

@@ -1,7 +1,7 @@
 using System;
 using Boost.Engine.Calculate;
 using Boost.Engine.Rendering;
-using Boost.Engine.Services;
+using Boost.Engine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -36,7 +36,7 @@ namespace Boost
 
         public static Camera MakeCamera(Vector2 position, float zoom)
         {
-            Camera camera = RenderingService.GetBuffer<Camera>();
+            Camera camera = Services.RenderingService.GetBuffer<Camera>();
 
             camera.Position = position;
             camera.Zoom = zoom;
@@ -53,7 +53,7 @@ namespace Boost
 
             camera.ClipRectangle = clip;
             
-            VideoMode mode = RenderingService.VideoMode;
+            VideoMode mode = Services.RenderingService.VideoMode;
             RectangleF safe = new RectangleF
             (
                 clip.Left + clip.Width * ((float)mode.TitleSafeArea.Left / (float)mode.Width),

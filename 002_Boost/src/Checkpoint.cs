@@ -3,9 +3,7 @@
 using System;
 using System.Xml;
 using System.Collections.Generic;
-using Boost.Engine.Graphics;
 using Boost.Engine.Calculate;
-using Boost.Engine.Generate;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,7 +1,5 @@
 using Boost.Engine;
 using Boost.Engine.Calculate;
-using Boost.Engine.Content;
-using Boost.Engine.Exceptions;
 using Boost.Engine.Loading;
 using Boost.Engine.Rendering;
 using Microsoft.Xna.Framework;

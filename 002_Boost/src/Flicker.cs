@@ -1,7 +1,6 @@
 using System;
 using Boost.Engine;
 using Boost.Engine.Loading;
-using Boost.Engine.Loading.Curves;
 using Microsoft.Xna.Framework;
 
 namespace Boost

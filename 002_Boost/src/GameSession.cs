@@ -4,7 +4,6 @@ using Boost.Engine;
 using Boost.Engine.Lifetime;
 using Boost.Engine.Calculate;
 using Boost.Engine.Rendering;
-using Boost.Engine.Services;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -534,13 +533,13 @@ namespace Boost
                 }
             }
 
-            RenderingService.Render(renderGameplay);
+            Services.RenderingService.Render(renderGameplay);
 
             Globals.Level.RenderAwake(camera);
 
             RenderParticles.Render(camera, time);
 
-            RenderingService.Render(camera);
+            Services.RenderingService.Render(camera);
         }
 
 
@@ -574,10 +573,10 @@ namespace Boost
                             {
                                 // An avatar that is inactive when a checkpoint is first reached
                                 // gets Dead on this and every earlier checkpoint still marked
-                                // Nothing, so awards it already has are kept.
+                                // NotYet, so awards it already has are kept.
                                 for (int i = 0; i <= checkpointIndex; i++)
                                 {
-                                    if (avatar.GetCheckpoint(i) == CheckpointAward.Nothing)
+                                    if (avatar.GetCheckpoint(i) == CheckpointAward.NotYet)
                                     {
                                         avatar.SetCheckpoint(i, CheckpointAward.Dead);
                                     }
@@ -633,14 +632,14 @@ namespace Boost
 
                 wonCheckpoints.Add(checkpoint);
 
-                if ((levelInfo.LevelType == LevelType.AI) || (levelInfo.LevelType == LevelType.Multiplayer))
+                if ((levelInfo.LevelType == LevelType.Singleplayer) || (levelInfo.LevelType == LevelType.Multiplayer))
                 {
                     Globals.AudioService.PlaySound(avatar.Position, "Checkpoint");
                 }
 
                 // When every checkpoint has been won the game ends; others still active get
                 // Survived on the last index, inactive ones get Dead on every index still at
-                // Nothing.
+                // NotYet.
                 if (wonCheckpoints.Count >= Globals.Level.Checkpoints.Count)
                 {
                     foreach (Avatar localAvatar in avatars)
@@ -649,7 +648,7 @@ namespace Boost
                         {
                             if (localAvatar.IsActive)
                             {
-                                if (localAvatar.GetCheckpoint(checkpointIndex) == CheckpointAward.Nothing)
+                                if (localAvatar.GetCheckpoint(checkpointIndex) == CheckpointAward.NotYet)
                                 {
                                     localAvatar.SetCheckpoint(checkpointIndex, CheckpointAward.Survived);
                                 }
@@ -658,7 +657,7 @@ namespace Boost
                             {
                                 for (int i = 0; i <= checkpointIndex; i++)
                                 {
-                                    if (localAvatar.GetCheckpoint(i) == CheckpointAward.Nothing)
+                                    if (localAvatar.GetCheckpoint(i) == CheckpointAward.NotYet)
                                     {
                                         localAvatar.SetCheckpoint(i, CheckpointAward.Dead);
                                     }
@@ -689,7 +688,7 @@ namespace Boost
                 // only scores Survived on that index, and only once.
                 int checkpointIndex = wonCheckpoints.Count - 1;
 
-                if (avatar.GetCheckpoint(checkpointIndex) == CheckpointAward.Nothing)
+                if (avatar.GetCheckpoint(checkpointIndex) == CheckpointAward.NotYet)
                 {
                     avatar.SetCheckpoint(checkpointIndex, CheckpointAward.Survived);
 
@@ -775,7 +774,7 @@ namespace Boost
                         result.WinString = string.Format("{0}{1}", result.Wins, result.Completed ? " (!)" : "");
                         result.LossString = string.Format("{0}", result.Deaths);
                         
-                        if (levelInfo.LevelType == LevelType.AI)
+                        if (levelInfo.LevelType == LevelType.Singleplayer)
                         {
                             if (result.Gates < Globals.Level.Gates.Count)
                             {
@@ -851,7 +850,7 @@ namespace Boost
                 }
             }
 
-            if (levelInfo.LevelType == LevelType.AI && isSinglePlayer)
+            if (levelInfo.LevelType == LevelType.Singleplayer && isSinglePlayer)
             {
                 foreach (var r in results.Results)
                 {
@@ -911,7 +910,7 @@ namespace Boost
             }
 
             // OPO skips the mode check; other medals need a multiplayer level for multiplayer
-            // medals, or a single-player AI level otherwise.
+            // medals, or a single-player level otherwise.
             if (medal != MedalName.OPO)
             {
                 Medal medalObj = Medal.Get(medal);
@@ -925,7 +924,7 @@ namespace Boost
                 }
                 else
                 {
-                    if (levelInfo.LevelType != LevelType.AI || levelInfo.IsMultiplayer)
+                    if (levelInfo.LevelType != LevelType.Singleplayer || levelInfo.IsMultiplayer)
                     {
                         return;
                     }

@@ -1,7 +1,7 @@
 using System;
 using Boost.Engine.Font;
 using Boost.Engine.Lifetime;
-using Boost.Engine.Services;
+using Boost.Engine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -24,7 +24,7 @@ namespace Boost
 
         static public void RegisterServices()
         {
-            RenderingService.AddService(typeof(InterfaceService), new InterfaceService());
+            Services.RenderingService.AddService(typeof(InterfaceService), new InterfaceService());
         }
 
 

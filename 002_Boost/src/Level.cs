@@ -169,7 +169,7 @@ namespace Boost
 		{
 			var level = new Level();
 
-            level.Load(delegate
+            level.Load(delegate()
 			{
 				level.DoLoadContent(filename);
 			});

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Boost.Engine.Lifetime;
 using Boost.Engine.Rendering;
-using Boost.Engine.Services;
+using Boost.Engine;
 
 namespace Boost
 {
@@ -19,12 +19,12 @@ namespace Boost
         /// </summary>
         public static void Render(float flicker, float brightness)
         {
-            var rfo = RenderingService.GetBuffer<RenderFadeout>();
+            var rfo = Services.RenderingService.GetBuffer<RenderFadeout>();
             rfo.batchA = Globals.BatchA;
             rfo.flicker = flicker;
             rfo.brightness = brightness;
             SafeAddRef.AddRef(rfo.batchA);
-            RenderingService.Render(rfo);
+            Services.RenderingService.Render(rfo);
         }
 
         public void Render(IServiceProvider services, GraphicsDevice graphics)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Boost.Engine.Calculate;
 using Boost.Engine.Lifetime;
 using Boost.Engine.Rendering;
-using Boost.Engine.Services;
+using Boost.Engine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -116,7 +116,7 @@ namespace Boost {
         public static RenderGameplay MakeRenderGameplay(Level level,
                                                         Camera camera,
                                                         Color tint) {
-            RenderGameplay that = RenderingService.GetBuffer<RenderGameplay>();
+            RenderGameplay that = Services.RenderingService.GetBuffer<RenderGameplay>();
             that.level = level;
             that.batchA = Globals.BatchA;
             that.batchB = Globals.BatchB;

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Boost.Engine;
 using Boost.Engine.Rendering;
-using Boost.Engine.Services;
 
 using System;
 
@@ -26,11 +25,11 @@ namespace Boost
 		{
 				// Buffers come from RenderingService, so fields are overwritten on each use rather
 				// than constructed.
-				RenderParticleTrigger b = RenderingService.GetBuffer<RenderParticleTrigger>();
+				RenderParticleTrigger b = Services.RenderingService.GetBuffer<RenderParticleTrigger>();
 				b.camera = camera;
 				b.particle = particle;
 				b.position = position;
-				RenderingService.Render(b);
+				Services.RenderingService.Render(b);
 		}
 
 		public void Render(IServiceProvider services, GraphicsDevice graphics)

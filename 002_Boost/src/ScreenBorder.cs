@@ -4,7 +4,7 @@ namespace Boost
     using Microsoft.Xna.Framework;
     using Box2D.XNA;
     using Boost.Engine.Rendering;
-    using Boost.Engine.Services;
+    using Boost.Engine;
 
     class ScreenBorder
     {
@@ -16,7 +16,7 @@ namespace Boost
             // Inner 80% of a 1280x720 screen (128 px margin each side, 72 px top and bottom),
             // clipped to the title-safe area; players outside it take damage.
             var srect = new Rectangle(128, 72, 1024, 576);
-            this.border = Rectangle.Intersect(srect, RenderingService.VideoMode.TitleSafeArea);
+            this.border = Rectangle.Intersect(srect, Services.RenderingService.VideoMode.TitleSafeArea);
 
             // 60 x 33.75 world units is 1280 x 720 pixels at 0.046875 units per pixel, so the loop
             // frames exactly one screen at zoom 1.

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Boost.Engine.Menu;
 using Boost.Engine.Lifetime;
 
 namespace Boost

@@ -1,6 +1,5 @@
 using System;
 using Boost.Engine.Calculate;
-using Boost.Engine.Render;
 
 namespace Boost
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Input;
 using Boost.Engine.Lifetime;
 using Boost.Engine.Rendering;
 using Microsoft.Xna.Framework.Graphics;
-using Boost.Engine.Exceptions;
 
 namespace Boost
 {

@@ -77,8 +77,8 @@ namespace Boost
 		/// <param name="menuItem">The menu item index</param>
 		private void SelectLevel(int menuItem)
 		{
-			// increment for multiplayer
-			if (isMultiplayer)
+			// increment for multiplayer (trial mode shows the same two items either way)
+			if (isMultiplayer && !XnaGamerServices.IsTrialMode)
 				++menuItem;
 				
 			// increment for trial mode

@@ -61,7 +61,7 @@ namespace Boost
             // Sensor only: avatars pass through and trigger contacts without being pushed.
             fixtureDef.isSensor = true;
             fixtureDef.userData = this;
-            fixtureDef.filterCategory = (short)FilterCategory.Entity;
+            fixtureDef.filterCategory = CollisionFilter.LevelSensor;
             b.Body.CreateFixture(fixtureDef);
         }
 
@@ -128,7 +128,7 @@ namespace Boost
             aabb.upperBound = Position + new Vector2(Radius, Radius);
             // Damages every avatar in range, not only the one that touched; TestCircle refines the
             // box query.
-            physics.QueryAABB(QueryAABBCallback, (int)FilterCategory.Avatar, ref aabb);
+            physics.QueryAABB(QueryAABBCallback, CollisionFilter.Player, ref aabb);
 
             rechargeTime = RechargeDuration;
             Globals.Level.WakeEntity(this);

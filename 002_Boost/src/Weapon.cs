@@ -21,6 +21,9 @@ namespace Boost
             new WeaponInvert(5)
         };
 
+        // Indices into Weapons, as the instructions name them
+        public const int Bubble = 0, Weight = 1, Magnet = 2, Swap = 3, Enlarge = 4, Invert = 5;
+
         public int Index { get; private set; }
 
         public Weapon(int index)

@@ -36,6 +36,6 @@ namespace Boost
             return 1f;
         }
 
-		public override void DrawDebug(Camera camera, Boost.Engine.Rendering.RenderDebug2D d, Avatar player) { }
+		public override void DrawDebug(Camera camera, RenderDebug2D d, Avatar player) { }
     }
 }

@@ -1,5 +1,4 @@
 using Boost.Engine.Calculate;
-using Boost.Engine.Render;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

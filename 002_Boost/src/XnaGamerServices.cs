@@ -2,7 +2,7 @@
 using System;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework;
-using Boost.Engine.Services;
+using Boost.Engine;
 #endregion
 
 
@@ -111,9 +111,9 @@ namespace Boost
                 // Initialize only once; the window handle and events below are set on every call,
                 // so calling this twice subscribes the handlers twice.
                 if (!GamerServicesDispatcher.IsInitialized)
-                    GamerServicesDispatcher.Initialize(RenderingService.GetXnaServiceProvider());
+                    GamerServicesDispatcher.Initialize(Services.RenderingService.GetXnaServiceProvider());
 
-                GamerServicesDispatcher.WindowHandle = RenderingService.WindowHandle;
+                GamerServicesDispatcher.WindowHandle = Services.RenderingService.WindowHandle;
 
                 GamerServicesDispatcher.InstallingTitleUpdate += OnInstallingTitleUpdate;
                 SignedInGamer.SignedIn += OnSignedIn;

@@ -1,3 +1,4 @@
+#if XBOX
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,3 +57,4 @@ namespace System.Collections.Generic
         }
     }
 }
+#endif

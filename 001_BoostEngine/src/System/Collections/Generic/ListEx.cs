@@ -1,3 +1,4 @@
+#if XBOX
 using System;
 
 namespace System.Collections.Generic
@@ -17,3 +18,4 @@ namespace System.Collections.Generic
 		}
 	}
 }
+#endif

@@ -1,0 +1,183 @@
+// Test helper: runs the game as EntryPoint.Main joins it (rendering, loading and audio services, BoostGame,
+// the XNA pumps), frame by frame with a fixed time step, with pad lines queued as standard input would.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Boost;
+using Boost.Engine;
+using Boost.Engine.Loading;
+using Boost.Engine.Rendering;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Boost.Tests
+{
+	sealed class GameRunner : IDisposable
+	{
+		public const double FrameTime = 1.0 / 60.0;
+		static readonly CueLog cues = new CueLog();
+
+		public readonly string StorageFolder;
+		RenderingService renderer;
+		LoadingService loader;
+		AudioService audio;
+		public BoostGame Game;
+
+		public GameRunner(bool trialMode = true, string storageFolder = null)
+		{
+			GraphicsDevice.WaitForVerticalSync = false;
+			Guide.SetTrialMode(trialMode);
+			SignedInGamer.ResetForTests();
+			StorageFolder = storageFolder ?? Path.Combine(Path.GetTempPath(), "boost-tests", Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("BOOST_STORAGE", StorageFolder);
+			lock (cues) { if (Console.Out != cues) Console.SetOut(cues); cues.Clear(); }
+
+			// nothing of an earlier game is left behind
+			Globals.BatchM = null; Globals.BatchA = null; Globals.BatchB = null; Globals.BatchC = null; Globals.BatchD = null;
+			Globals.Level = null; Globals.Session = null; Globals.Storage = null; Globals.MainController = null;
+			for (int pad = 1; pad <= 4; pad++) GamePad.QueueLine(pad + "");
+			FrameworkDispatcher.Update();
+
+			renderer = Services.RenderingService = new RenderingService();
+			loader = Services.LoadingService = new LoadingService();
+			audio = Globals.AudioService = new AudioService();
+			Game = Globals.Game = new BoostGame();
+			XnaFramework.Initialize();
+			XnaGamerServices.Initialize();
+		}
+
+		/// <summary>One pass of EntryPoint.Main's loop.</summary>
+		public void Frame()
+		{
+			XnaFramework.Update();
+			XnaGamerServices.Update();
+			if (Globals.Storage != null)
+				Globals.Storage.Update();
+			Game.Update(FrameTime);
+			audio.AudioFrame();
+			renderer.BeginFrame(Color.Black);
+			Game.Render(FrameTime);
+			renderer.EndFrame();
+		}
+
+		public void Frames(int count)
+		{
+			for (int i = 0; i < count; i++)
+				Frame();
+		}
+
+		public void Seconds(double seconds)
+		{
+			Frames((int)Math.Ceiling(seconds / FrameTime));
+		}
+
+		/// <summary>Runs frames until the condition holds; fails after the given game time.</summary>
+		public void Until(Func<bool> condition, double seconds = 30, string what = null)
+		{
+			int frames = (int)(seconds / FrameTime);
+			for (int i = 0; i < frames; i++)
+			{
+				if (condition())
+					return;
+				Frame();
+				if ((i & 15) == 0)
+					Thread.Sleep(1);
+			}
+			throw new TimeoutException("not reached: " + (what ?? "condition") + "; state is " + State?.GetType().Name);
+		}
+
+		public void UntilState<T>(double seconds = 30) where T : State
+		{
+			Until(() => State is T, seconds, typeof(T).Name);
+		}
+
+		public State State
+		{
+			get { return (State)typeof(BoostGame).GetField("state", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game); }
+		}
+
+		/// <summary>Presses the buttons on the pad for a frame and releases them, as two standard input lines would.</summary>
+		public void Press(int pad, string buttons)
+		{
+			GamePad.QueueLine(pad + " " + buttons);
+			GamePad.QueueLine(pad + "");
+			Frames(2);
+		}
+
+		/// <summary>Holds the buttons down until Release.</summary>
+		public void Hold(int pad, string buttons)
+		{
+			GamePad.QueueLine(pad + " " + buttons);
+			Frame();
+		}
+
+		public void Release(int pad)
+		{
+			Hold(pad, "");
+		}
+
+		/// <summary>Waits until the interface shows its screen and takes input.</summary>
+		public void UntilMenu()
+		{
+			Until(() => Globals.Interface.IsScreenActive(), 10, "an active screen");
+		}
+
+		public bool Heard(string cue)
+		{
+			return cues.Contains(cue);
+		}
+
+		public void ForgetCues()
+		{
+			cues.Clear();
+		}
+
+		/// <summary>From the intro through press start to the main menu, with pad 1 as the main pad.</summary>
+		public void ToMainMenu(int pad = 1)
+		{
+			UntilState<StateBrandMovie>();
+			Until(() => Globals.BatchM != null && Globals.BatchM.IsLoaded, 10, "the intro");
+			Press(pad, "Start");
+			UntilState<StateMenuPressStart>();
+			UntilMenu();
+			Press(pad, "Start");
+			UntilState<StateMenu>();
+			UntilMenu();
+		}
+
+		public void Dispose()
+		{
+			using (renderer)
+			using (loader)
+			using (audio)
+			using (Game)
+			{
+			}
+			Services.RenderingService = null;
+			Services.LoadingService = null;
+		}
+
+		// Collects what the stand-in audio writes on standard output: one line per cue started.
+		sealed class CueLog : TextWriter
+		{
+			readonly System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>();
+			readonly System.Text.StringBuilder line = new System.Text.StringBuilder();
+			public override System.Text.Encoding Encoding { get { return System.Text.Encoding.UTF8; } }
+			public override void Write(char value)
+			{
+				lock (lines)
+				{
+					if (value == '\n') { lines.Add(line.ToString().TrimEnd('\r')); line.Clear(); }
+					else line.Append(value);
+				}
+			}
+			public bool Contains(string cue) { lock (lines) return lines.Contains(cue); }
+			public void Clear() { lock (lines) { lines.Clear(); line.Clear(); } }
+		}
+	}
+}

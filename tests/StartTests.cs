@@ -1,0 +1,36 @@
+using Xunit;
+
+namespace Boost.Tests
+{
+	public class StartTests
+	{
+		[Fact]
+		public void IntroSkippedPressStartReachesMainMenuAndDashboardQuits()
+		{
+			using (var game = new GameRunner())
+			{
+				game.UntilState<StateBrandMovie>();
+				game.Until(() => Globals.BatchM != null && Globals.BatchM.IsLoaded, 10, "the intro");
+				game.Press(1, "Start");
+				game.UntilState<StateMenuPressStart>();
+				Assert.True(game.Heard("menu1") || WaitHeard(game, "menu1"));
+				game.UntilMenu();
+				game.Press(1, "Start");
+				game.UntilState<StateMenu>();
+				Assert.Same(Globals.Controllers[0], Globals.MainController);
+				game.UntilMenu();
+
+				for (int i = 0; i < 4; i++)
+					game.Press(1, "DPadDown");
+				game.Press(1, "A");
+				game.Until(() => game.Game.IsQuitting, 10, "quit");
+			}
+		}
+
+		static bool WaitHeard(GameRunner game, string cue)
+		{
+			game.Until(() => game.Heard(cue), 5, cue);
+			return true;
+		}
+	}
+}
