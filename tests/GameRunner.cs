@@ -121,6 +121,12 @@ namespace Boost.Tests
 			Hold(pad, "");
 		}
 
+		/// <summary>Waits until something takes the pad's input.</summary>
+		public void UntilListening(int pad)
+		{
+			Until(() => Globals.Controllers[pad - 1].Target != null, 10, "a target for pad " + pad);
+		}
+
 		/// <summary>Waits until the interface shows its screen and takes input.</summary>
 		public void UntilMenu()
 		{
@@ -141,10 +147,10 @@ namespace Boost.Tests
 		public void ToMainMenu(int pad = 1)
 		{
 			UntilState<StateBrandMovie>();
-			Until(() => Globals.BatchM != null && Globals.BatchM.IsLoaded, 10, "the intro");
+			UntilListening(pad);
 			Press(pad, "Start");
 			UntilState<StateMenuPressStart>();
-			UntilMenu();
+			UntilListening(pad);
 			Press(pad, "Start");
 			UntilState<StateMenu>();
 			UntilMenu();

@@ -10,11 +10,11 @@ namespace Boost.Tests
 			using (var game = new GameRunner())
 			{
 				game.UntilState<StateBrandMovie>();
-				game.Until(() => Globals.BatchM != null && Globals.BatchM.IsLoaded, 10, "the intro");
+				game.UntilListening(1);
 				game.Press(1, "Start");
 				game.UntilState<StateMenuPressStart>();
 				Assert.True(game.Heard("menu1") || WaitHeard(game, "menu1"));
-				game.UntilMenu();
+				game.UntilListening(1);
 				game.Press(1, "Start");
 				game.UntilState<StateMenu>();
 				Assert.Same(Globals.Controllers[0], Globals.MainController);
