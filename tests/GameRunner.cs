@@ -127,10 +127,28 @@ namespace Boost.Tests
 			Until(() => Globals.Controllers[pad - 1].Target != null, 10, "a target for pad " + pad);
 		}
 
+		/// <summary>Waits until the state that is now running takes the pad's input.</summary>
+		public void UntilStateListens(int pad)
+		{
+			Until(() => Globals.Controllers[pad - 1].Target == (object)State, 10, "the state listening to pad " + pad);
+		}
+
 		/// <summary>Waits until the interface shows its screen and takes input.</summary>
 		public void UntilMenu()
 		{
 			Until(() => Globals.Interface.IsScreenActive(), 10, "an active screen");
+		}
+
+		/// <summary>The screen the interface shows.</summary>
+		public Screen Screen
+		{
+			get { return (Screen)typeof(Interface).GetField("currentScreen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Globals.Interface); }
+		}
+
+		/// <summary>Waits until the interface shows a screen of that type and takes input.</summary>
+		public void UntilScreen<T>(double seconds = 10) where T : Screen
+		{
+			Until(() => Screen is T && Globals.Interface.IsScreenActive(), seconds, typeof(T).Name);
 		}
 
 		public bool Heard(string cue)
@@ -150,10 +168,10 @@ namespace Boost.Tests
 			UntilListening(pad);
 			Press(pad, "Start");
 			UntilState<StateMenuPressStart>();
-			UntilListening(pad);
+			UntilStateListens(pad);
 			Press(pad, "Start");
 			UntilState<StateMenu>();
-			UntilMenu();
+			UntilScreen<ScreenMenu>();
 		}
 
 		public void Dispose()

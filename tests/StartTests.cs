@@ -14,11 +14,11 @@ namespace Boost.Tests
 				game.Press(1, "Start");
 				game.UntilState<StateMenuPressStart>();
 				Assert.True(game.Heard("menu1") || WaitHeard(game, "menu1"));
-				game.UntilListening(1);
+				game.UntilStateListens(1);
 				game.Press(1, "Start");
 				game.UntilState<StateMenu>();
 				Assert.Same(Globals.Controllers[0], Globals.MainController);
-				game.UntilMenu();
+				game.UntilScreen<ScreenMenu>();
 
 				for (int i = 0; i < 4; i++)
 					game.Press(1, "DPadDown");
