@@ -121,8 +121,7 @@ namespace Boost
         #region Storage
 
         /// <summary>
-        /// Unknown child elements go through no case and nothing moves the reader past them, so the
-        /// loop only ends cleanly when every child is one of the four handled names.
+        /// Unknown child elements are skipped, as GameStorageData.Read skips its own.
         /// </summary>
         public static OptionsData Read(XmlReader r)
         {
@@ -157,6 +156,10 @@ namespace Boost
                         optionsData.Vibration = r.GetAttribute("enabled").Equals("true", StringComparison.InvariantCultureIgnoreCase);
                         r.ReadStartElement("vibration");
                         r.ReadEndElement();
+                        break;
+
+                    default:
+                        r.Skip();
                         break;
                 }
             }
