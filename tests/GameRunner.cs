@@ -33,7 +33,7 @@ namespace Boost.Tests
 			GraphicsDevice.WaitForVerticalSync = false;
 			Guide.SetTrialMode(trialMode);
 			SignedInGamer.ResetForTests();
-			StorageFolder = storageFolder ?? Path.Combine(Path.GetTempPath(), "boost-tests", Guid.NewGuid().ToString("N"));
+			StorageFolder = storageFolder ?? SaveFolder();
 			Environment.SetEnvironmentVariable("BOOST_STORAGE", StorageFolder);
 			lock (cues) { if (Console.Out != cues) Console.SetOut(cues); cues.Clear(); }
 
@@ -151,9 +151,45 @@ namespace Boost.Tests
 			Until(() => Screen is T && Globals.Interface.IsScreenActive(), seconds, typeof(T).Name);
 		}
 
+		static int marker;
+
+		/// <summary>Whether the cue has played. Cues play on the audio thread, so this first waits
+		/// (in real time, without frames) until everything queued before it has played.</summary>
 		public bool Heard(string cue)
 		{
+			string mark = "(marker " + ++marker + ")";
+			Globals.AudioService.PlayMenuSound(mark);
+			for (int i = 0; i < 500 && !cues.Contains(mark); i++)
+				Thread.Sleep(10);
 			return cues.Contains(cue);
+		}
+
+		/// <summary>Runs frames until the cue has played.</summary>
+		public void Hears(string cue, double seconds = 1)
+		{
+			Until(() => cues.Contains(cue), seconds, cue);
+		}
+
+		/// <summary>A private field of the game's, read as the screen would.</summary>
+		public static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		/// <summary>A new storage folder, holding otodata.xml with the text given.</summary>
+		public static string SaveFolder(string xml = null)
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "boost-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(folder, "OTO Saved Game"));
+			if (xml != null)
+				File.WriteAllText(Path.Combine(folder, "OTO Saved Game", "otodata.xml"), xml);
+			return folder;
+		}
+
+		/// <summary>The save file in this game's storage folder.</summary>
+		public string SaveFile
+		{
+			get { return Path.Combine(StorageFolder, "OTO Saved Game", "otodata.xml"); }
 		}
 
 		public void ForgetCues()

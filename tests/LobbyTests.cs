@@ -32,7 +32,7 @@ namespace Boost.Tests
 				game.Hold(1, "LeftTrigger");
 				game.Until(() => me.GateCount == 1, 3, "the gate");
 				game.Release(1);
-				Hears(game, "Gates");
+				game.Hears("Gates");
 				for (int i = 0; i < 2; i++)
 					Assert.True((places[i] - dummies[i].Position).Length() < 0.5f);
 
@@ -48,11 +48,11 @@ namespace Boost.Tests
 				game.Until(() => me.Target == dummies[1].Index, 1, "the arrow on the second dummy");
 				game.Press(1, "LeftShoulder");
 				game.Until(() => me.Target == dummies[0].Index, 1, "the arrow on the first dummy");
-				Weapon weapon = Field<Weapon>(me, "weapon");
+				Weapon weapon = GameRunner.Field<Weapon>(me, "weapon");
 				Vector2 at = me.Position;
 				game.Press(1, "RightTrigger");
-				Hears(game, weapon.Sound);
-				Assert.Null(Field<Weapon>(me, "weapon"));
+				game.Hears(weapon.Sound);
+				Assert.Null(GameRunner.Field<Weapon>(me, "weapon"));
 				// the first dummy takes the effect, or with a teleport swaps places (and the effect) with the player
 				if (weapon is WeaponTeleport)
 					Assert.True((dummies[0].Position - at).Length() < 0.5f);
@@ -60,7 +60,7 @@ namespace Boost.Tests
 					Assert.True(Effects(dummies[0])[weapon.Index] > 0);
 				Assert.DoesNotContain(Effects(dummies[1]), t => t > 0);
 				game.Press(1, "A");
-				Hears(game, "Boost");
+				game.Hears("Boost");
 
 				// the main pad's B ends practice for everyone
 				game.Press(1, "B");
@@ -218,7 +218,7 @@ namespace Boost.Tests
 				Assert.Equal(LevelType.Singleplayer, Globals.Session.LevelInfo.LevelType);
 				Assert.Equal(Difficulty.Hard, Globals.Session.LevelInfo.Difficulty);
 				game.UntilMenu();
-				Assert.IsType<ScreenCountdown>(CurrentScreen());
+				Assert.IsType<ScreenCountdown>(game.Screen);
 			}
 		}
 
@@ -265,22 +265,9 @@ namespace Boost.Tests
 			}
 		}
 
-		// GameRunner.ToMainMenu can press Start while the pad still targets the finished intro; this waits for press start.
-		static void ToMainMenu(GameRunner game)
-		{
-			game.UntilState<StateBrandMovie>();
-			game.UntilListening(1);
-			game.Press(1, "Start");
-			game.UntilState<StateMenuPressStart>();
-			game.Until(() => Globals.Controllers[0].Target == game.State, 10, "press start");
-			game.Press(1, "Start");
-			game.UntilState<StateMenu>();
-			game.UntilMenu();
-		}
-
 		static void ToPractice(GameRunner game)
 		{
-			ToMainMenu(game);
+			game.ToMainMenu();
 			game.Press(1, "DPadDown");
 			game.Press(1, "A");
 			game.UntilState<StatePracticeInstructions>();
@@ -292,7 +279,7 @@ namespace Boost.Tests
 
 		static void ToLobby(GameRunner game)
 		{
-			ToMainMenu(game);
+			game.ToMainMenu();
 			game.Press(1, "A");
 			ToLobbyState(game);
 		}
@@ -325,11 +312,7 @@ namespace Boost.Tests
 		// A save file whose account for the gamertag holds the OPO medal; returns the storage folder.
 		static string SavedOpo(string gamertag)
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "boost-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(folder, "OTO Saved Game"));
-			File.WriteAllText(Path.Combine(folder, "OTO Saved Game", "otodata.xml"),
-				"<otodata><account gamertag=\"" + gamertag + "\"><medal name=\"OPO\"/></account></otodata>");
-			return folder;
+			return GameRunner.SaveFolder("<otodata><account gamertag=\"" + gamertag + "\"><medal name=\"OPO\"/></account></otodata>");
 		}
 
 		static Avatar AvatarOf(int pad)
@@ -340,33 +323,17 @@ namespace Boost.Tests
 		// The card as the lobby screen draws it.
 		static LobbyPlayer Card(GameRunner game, int pad)
 		{
-			return Field<LobbyData>(Field<ScreenLobby>(game.State, "screen"), "lobby").Players[pad - 1];
+			return GameRunner.Field<LobbyData>(GameRunner.Field<ScreenLobby>(game.State, "screen"), "lobby").Players[pad - 1];
 		}
 
 		static Screen Screen(GameRunner game)
 		{
-			return Field<Screen>(game.State, "current");
-		}
-
-		static Screen CurrentScreen()
-		{
-			return Field<Screen>(Globals.Interface, "currentScreen");
+			return GameRunner.Field<Screen>(game.State, "current");
 		}
 
 		static float[] Effects(Avatar a)
 		{
-			return Field<float[]>(a, "weaponEffects");
-		}
-
-		static T Field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		// The audio thread prints cues a little later.
-		static void Hears(GameRunner game, string cue)
-		{
-			game.Until(() => game.Heard(cue), 1, cue);
+			return GameRunner.Field<float[]>(a, "weaponEffects");
 		}
 	}
 }

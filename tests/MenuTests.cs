@@ -29,7 +29,7 @@ namespace Boost.Tests
 					Thread.Sleep(5);
 				}
 				Assert.True(clock.Elapsed.TotalSeconds > 2);
-				game.Until(() => game.Heard("menu1"), 5, "menu1");
+				game.Hears("menu1", 5);
 				Assert.Same(Pages.PressStart, game.Screen);
 			}
 		}
@@ -103,7 +103,7 @@ namespace Boost.Tests
 				game.Press(1, "DPadDown");
 				game.ForgetCues();
 				HoldFrames(game, "DPadLeft", 12);              // sound volume 1 -> 0.8
-				game.Until(() => game.Heard("Action_Enter"), 1, "the sample sound once the slider stops");
+				game.Hears("Action_Enter");                    // the sample sound once the slider stops
 				game.Press(1, "DPadDown");
 				game.Press(1, "DPadRight");                    // vibration off
 				AssertOptions(0.5f, 0f, 0.8f, false);
@@ -132,17 +132,16 @@ namespace Boost.Tests
 				AssertOptions(0.5f, 1f, 0.75f, false);
 				game.Frames(5);
 				// the fade-out draws at 0.5 + brightness / 2
-				Assert.Equal(0.75f, Field<float>(Services.RenderingService.GetBuffer<RenderFadeout>(), "brightness"), 2);
+				Assert.Equal(0.75f, GameRunner.Field<float>(Services.RenderingService.GetBuffer<RenderFadeout>(), "brightness"), 2);
 				Globals.Controllers[0].Vibrate(1f, 1f, 1f);
-				Assert.Equal(0f, Field<float>(Globals.Controllers[0], "vibrationTimer"));
+				Assert.Equal(0f, GameRunner.Field<float>(Globals.Controllers[0], "vibrationTimer"));
 			}
 		}
 
 		[Fact]
 		public void MedalsCycleThroughSavedAccountsAndSignedInGamers()
 		{
-			string folder = NewFolder();
-			WriteSave(folder,
+			string folder = GameRunner.SaveFolder(
 				"<otodata><options><brightness value='1'/><musicvolume value='1'/><soundvolume value='1'/><vibration enabled='true'/></options>" +
 				"<account gamertag='Alice'><medal name='SpCompletedEasy'/><medal name='NoSuchMedal'/><medal name='OPO'/></account>" +
 				"<account gamertag=''><medal name='MpPerfect'/></account><unknown/>" +
@@ -154,10 +153,10 @@ namespace Boost.Tests
 				OpenMainMenuItem(game, 2);
 				game.UntilState<StateMenuMedals>();
 				game.UntilScreen<ScreenMedals>();
-				game.Until(() => Field<object>(game.State, "gamerTags") != null, 10, "the account list");
+				game.Until(() => GameRunner.Field<object>(game.State, "gamerTags") != null, 10, "the account list");
 
 				// at first the main pad's gamer is shown, with no medals yet
-				Assert.Equal(new[] { "Alice", "Bob", "Player1" }, Field<System.Collections.Generic.List<string>>(game.State, "gamerTags"));
+				Assert.Equal(new[] { "Alice", "Bob", "Player1" }, GameRunner.Field<System.Collections.Generic.List<string>>(game.State, "gamerTags"));
 				Assert.Equal("Player1", ShownAccount(game).GamerTag);
 				Assert.Empty(ShownAccount(game).Medals);
 
@@ -182,12 +181,12 @@ namespace Boost.Tests
 				OpenMainMenuItem(game, 2);
 				game.UntilState<StateMenuMedals>();
 				game.UntilScreen<ScreenMedals>();
-				game.Until(() => Field<object>(game.State, "gamerTags") != null, 10, "the account list");
+				game.Until(() => GameRunner.Field<object>(game.State, "gamerTags") != null, 10, "the account list");
 				game.Press(1, "LeftShoulder");
 				game.Press(1, "RightShoulder");
-				object screen = Field<object>(game.State, "screen");
-				Assert.Null(Field<AccountData>(screen, "account"));
-				Assert.True(Field<bool>(screen, "accountIsDevicePresent"));   // "no signed in or saved accounts"
+				object screen = GameRunner.Field<object>(game.State, "screen");
+				Assert.Null(GameRunner.Field<AccountData>(screen, "account"));
+				Assert.True(GameRunner.Field<bool>(screen, "accountIsDevicePresent"));   // "no signed in or saved accounts"
 			}
 		}
 
@@ -246,8 +245,7 @@ namespace Boost.Tests
 		[Fact]
 		public void UnreadableSaveFileGivesDefaultOptions()
 		{
-			string folder = NewFolder();
-			WriteSave(folder, "<otodata><options><brightness value='0.2'/><musicvolume value=");
+			string folder = GameRunner.SaveFolder("<otodata><options><brightness value='0.2'/><musicvolume value=");
 			using (var game = new GameRunner(storageFolder: folder))
 			{
 				game.ToMainMenu(1);
@@ -260,8 +258,7 @@ namespace Boost.Tests
 		[Fact]
 		public void UnknownOptionInTheSaveFileIsSkipped()
 		{
-			string folder = NewFolder();
-			WriteSave(folder, "<otodata><options><contrast value='2'/><brightness value='0.2'/></options></otodata>");
+			string folder = GameRunner.SaveFolder("<otodata><options><contrast value='2'/><brightness value='0.2'/></options></otodata>");
 			using (var game = new GameRunner(storageFolder: folder))
 			{
 				game.ToMainMenu(1);
@@ -295,28 +292,12 @@ namespace Boost.Tests
 
 		static AccountData ShownAccount(GameRunner game)
 		{
-			return Field<AccountData>(Field<object>(game.State, "screen"), "account");
-		}
-
-		static T Field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		static string NewFolder()
-		{
-			return Path.Combine(Path.GetTempPath(), "boost-tests", Guid.NewGuid().ToString("N"));
+			return GameRunner.Field<AccountData>(GameRunner.Field<object>(game.State, "screen"), "account");
 		}
 
 		static string SaveFile(string folder)
 		{
 			return Path.Combine(folder, "OTO Saved Game", "otodata.xml");
-		}
-
-		static void WriteSave(string folder, string xml)
-		{
-			Directory.CreateDirectory(Path.GetDirectoryName(SaveFile(folder)));
-			File.WriteAllText(SaveFile(folder), xml);
 		}
 	}
 }

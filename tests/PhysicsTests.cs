@@ -56,7 +56,7 @@ namespace Boost.Tests
 				Assert.True(c.IsFullHealth);
 				Assert.True(a.Velocity.Y > -1 && b.Velocity.Y > -1);
 				Assert.True(c.Velocity.Y < -4);
-				Hears(game, "Gas_Explosion_Damage");
+				game.Hears("Gas_Explosion_Damage");
 
 				// the health pack is at (0,9)
 				Fly(a, -3.5f, 9, 10, 0);
@@ -75,7 +75,7 @@ namespace Boost.Tests
 				Fly(a, 16, 10, 0, -8);
 				game.Until(() => a.Velocity.Y > 0, 1, "bounce off the bumper");
 				Assert.True(a.Velocity.Length() > 12);
-				Hears(game, "Bounce");
+				game.Hears("Bounce");
 
 				// the screen border's left side is at x = -30
 				Fly(a, -26, 0, -20, 0);
@@ -117,7 +117,7 @@ namespace Boost.Tests
 
 				game.Until(() => crushed.DeathCount == 1, 8, "crushed");
 				Assert.True(Globals.Level.Bases[1].Body.Position.X > 17);
-				Hears(game, "Crushed");
+				game.Hears("Crushed");
 				Assert.Equal(0, resting.DeathCount);
 				Assert.True((resting.Position - new Vector2(5, -11)).Length() < 0.05f);
 			}
@@ -181,11 +181,6 @@ namespace Boost.Tests
 			return new LevelInfo("../data/physics.level", LevelType.PracticeCube, null, null, false, null);
 		}
 
-		// The audio thread prints cues a little later.
-		static void Hears(GameRunner game, string cue)
-		{
-			game.Until(() => game.Heard(cue), 1, cue);
-		}
 
 		static Avatar Player()
 		{

@@ -79,18 +79,6 @@ namespace Boost.Tests
 			game.Frames(2);
 		}
 
-		static int marker;
-
-		// Cues are played on the audio thread: this waits until it has played everything queued so far.
-		static bool Heard(GameRunner game, string cue)
-		{
-			string mark = "(marker " + ++marker + ")";
-			Globals.AudioService.PlayMenuSound(mark);
-			for (int i = 0; i < 500 && !game.Heard(mark); i++)
-				System.Threading.Thread.Sleep(10);
-			return game.Heard(cue);
-		}
-
 		static Vector2 Camera { get { return Globals.Session.ScreenBorder.Position; } }
 
 		[Fact]
@@ -104,9 +92,9 @@ namespace Boost.Tests
 				for (; !(game.State is StateGame); countdown++)
 					game.Frame();
 				Assert.InRange(countdown, 180, 300);
-				Assert.False(Heard(game, "singleplayer"));
+				Assert.False(game.Heard("singleplayer"));
 				game.Frame();
-				Assert.True(Heard(game, "singleplayer"));
+				Assert.True(game.Heard("singleplayer"));
 
 				Avatar a = Globals.Session.Avatars[0];
 				float zoom = 1;
@@ -143,7 +131,7 @@ namespace Boost.Tests
 				Avatar a = Globals.Session.Avatars[0];
 				a.Position = Globals.Level.Traps[0].Position;
 				game.Frame();
-				Assert.True(Heard(game, "Gas_Explosion_Damage"));
+				Assert.True(game.Heard("Gas_Explosion_Damage"));
 				Assert.Equal(100 - trap, HealthOf(a), 0);
 
 				a.Position = Camera + new Vector2(-27, -10);
@@ -170,7 +158,7 @@ namespace Boost.Tests
 			{
 				Globals.Random = new Random(1);
 				ToSession(game, 2, 0);
-				Assert.True(Heard(game, "multiplayer"));
+				Assert.True(game.Heard("multiplayer"));
 				Avatar one = Globals.Session.Avatars[0], two = Globals.Session.Avatars[1];
 				two.Position = Camera + new Vector2(-27, -10);
 
@@ -239,7 +227,7 @@ namespace Boost.Tests
 				Assert.Equal(0, a.GateCount);
 				Move(game, a, gate.Position - new Vector2(0.5f, 0), gate.Position + new Vector2(2.5f, 0));
 				Assert.Equal(1, a.GateCount);
-				Assert.True(Heard(game, players == 1 ? "Checkpoint" : "Gates"));
+				Assert.True(game.Heard(players == 1 ? "Checkpoint" : "Gates"));
 				Assert.Equal(players == 1, a.TargetWeapon == null);
 
 				Checkpoint checkpoint = Globals.Level.Checkpoints[0];
@@ -301,7 +289,7 @@ namespace Boost.Tests
 					down = Math.Min(down, a.Velocity.Y);
 					up = Math.Max(up, a.Velocity.Y);
 				}
-				Assert.True(Heard(game, "Bounce"));
+				Assert.True(game.Heard("Bounce"));
 				Assert.True(up > -2 * down);
 
 				a.NotifyHit(50);
@@ -338,11 +326,11 @@ namespace Boost.Tests
 				game.Release(1);
 
 				game.Press(1, "A");
-				Assert.True(Heard(game, "Boost"));
+				Assert.True(game.Heard("Boost"));
 				Assert.False(a.NoBoost);
 				game.ForgetCues();
 				game.Press(1, "A");
-				Assert.False(Heard(game, "Boost"));
+				Assert.False(game.Heard("Boost"));
 
 				Assert.Equal(1, a.Target);
 				string[] next = { "RightShoulder", "LeftShoulder", "B", "X" };
@@ -350,7 +338,7 @@ namespace Boost.Tests
 				{
 					game.ForgetCues();
 					game.Press(1, next[i]);
-					Assert.True(Heard(game, "Target_Select"));
+					Assert.True(game.Heard("Target_Select"));
 					Assert.Equal(2 - i % 2, a.Target);
 				}
 
@@ -360,7 +348,7 @@ namespace Boost.Tests
 				Assert.NotNull(weapon);
 				game.ForgetCues();
 				game.Press(1, "RightTrigger");
-				Assert.True(Heard(game, weapon.Sound));
+				Assert.True(game.Heard(weapon.Sound));
 
 				game.Press(2, "Start");
 				game.UntilScreen<ScreenGamePaused>();
@@ -380,7 +368,7 @@ namespace Boost.Tests
 				State playing = game.State;
 				game.Press(1, "Start");
 				game.UntilScreen<ScreenGamePaused>();
-				Assert.True(Heard(game, "Pause"));
+				Assert.True(game.Heard("Pause"));
 				Vector2 paused = Camera;
 				game.Frames(60);
 				Assert.Equal(paused, Camera);
@@ -416,7 +404,7 @@ namespace Boost.Tests
 				game.Press(1, "DPadDown");
 				game.Press(1, "A");
 				game.Frames(30);
-				Assert.Equal(signIn, Heard(game, Marketplace));
+				Assert.Equal(signIn, game.Heard(Marketplace));
 				if (signIn)
 				{
 					Assert.IsType<StateGamePaused>(game.State);
@@ -426,7 +414,7 @@ namespace Boost.Tests
 				}
 				Assert.IsType<StateGame>(game.State);
 				Assert.NotSame(playing, game.State);
-				Assert.True(Heard(game, "singleplayer"));
+				Assert.True(game.Heard("singleplayer"));
 				Assert.True(Camera.X < 2);
 				Assert.True(Globals.Session.Avatars[0].IsFullHealth);
 			}

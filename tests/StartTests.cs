@@ -13,7 +13,7 @@ namespace Boost.Tests
 				game.UntilListening(1);
 				game.Press(1, "Start");
 				game.UntilState<StateMenuPressStart>();
-				Assert.True(game.Heard("menu1") || WaitHeard(game, "menu1"));
+				game.Hears("menu1");
 				game.UntilStateListens(1);
 				game.Press(1, "Start");
 				game.UntilState<StateMenu>();
@@ -25,12 +25,6 @@ namespace Boost.Tests
 				game.Press(1, "A");
 				game.Until(() => game.Game.IsQuitting, 10, "quit");
 			}
-		}
-
-		static bool WaitHeard(GameRunner game, string cue)
-		{
-			game.Until(() => game.Heard(cue), 5, cue);
-			return true;
 		}
 	}
 }
