@@ -197,13 +197,13 @@ namespace Boost.Tests
 				ToSession(game, 1, item);
 				Assert.Equal(type, Globals.Session.LevelInfo.LevelType);
 				int f = 0, atEnd = -1;
+				// the player does nothing: the avatar rests on the floor inside the screen's inner area
 				for (; Globals.Session.Results == null && f < 6000; f++)
 				{
-					Fly();
 					game.Frame();
 					if (atEnd < 0 && Globals.Session.ScreenBorder.AtEnd) atEnd = f;
 				}
-				Assert.InRange(atEnd / 60.0, 47, 49);
+				Assert.InRange(atEnd / 60.0, 7, 8);
 				Assert.InRange(f - atEnd, 419, 422);
 				Assert.True(Globals.Session.Results.LevelComplete);
 				if (type == LevelType.Credits)
