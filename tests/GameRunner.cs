@@ -210,6 +210,40 @@ namespace Boost.Tests
 			UntilScreen<ScreenMenu>();
 		}
 
+		/// <summary>Main menu "play", the lobby (pads 2.. join, all ready), the level's item and the difficulty; then the countdown and play.</summary>
+		public void ToSession(int players, int item, int difficultyDowns = 0, bool signIn = false, bool play = true)
+		{
+			ToMainMenu();
+			Press(1, "A");
+			UntilState<StateLobby>();
+			UntilStateListens(1);
+			if (signIn)
+				Press(1, "Y");
+			for (int pad = 2; pad <= players; pad++)
+				Press(pad, "A");
+			for (int pad = 1; pad <= players; pad++)
+				Press(pad, "A");
+			UntilScreen<ScreenLobbyPickLevel>();
+			Screen levels = Screen;
+			for (int i = 0; i < item; i++)
+				Press(1, "DPadDown");
+			Press(1, "A");
+			if (players == 1)
+			{
+				Until(() => Screen != levels && Globals.Interface.IsScreenActive(), 10, "difficulty");
+				for (int i = 0; i < difficultyDowns; i++)
+					Press(1, "DPadDown");
+				Press(1, "A");
+			}
+			UntilState<StateGameStart>();
+			Frame();
+			if (play)
+			{
+				UntilState<StateGame>();
+				Frame();
+			}
+		}
+
 		public void Dispose()
 		{
 			using (renderer)

@@ -11,38 +11,6 @@ namespace Boost.Tests
 	{
 		const string Marketplace = "Marketplace: the store can't be reached; nothing bought, the game stays in trial mode";
 
-		// Main menu "play", the lobby (pads 2.. join, all ready), the level's item and the difficulty; then the countdown and play.
-		static void ToSession(GameRunner game, int players, int item, int difficultyDowns = 0, bool signIn = false, bool play = true)
-		{
-			game.ToMainMenu();
-			game.Press(1, "A");
-			game.UntilState<StateLobby>();
-			game.UntilStateListens(1);
-			if (signIn)
-				game.Press(1, "Y");
-			for (int pad = 2; pad <= players; pad++)
-				game.Press(pad, "A");
-			for (int pad = 1; pad <= players; pad++)
-				game.Press(pad, "A");
-			game.UntilScreen<ScreenLobbyPickLevel>();
-			Screen levels = game.Screen;
-			Down(game, 1, item);
-			game.Press(1, "A");
-			if (players == 1)
-			{
-				game.Until(() => game.Screen != levels && Globals.Interface.IsScreenActive(), 10, "difficulty");
-				Down(game, 1, difficultyDowns);
-				game.Press(1, "A");
-			}
-			game.UntilState<StateGameStart>();
-			game.Frame();
-			if (play)
-			{
-				game.UntilState<StateGame>();
-				game.Frame();
-			}
-		}
-
 		static void Down(GameRunner game, int pad, int times)
 		{
 			for (int i = 0; i < times; i++)
@@ -87,7 +55,7 @@ namespace Boost.Tests
 			using (var game = new GameRunner(trialMode: false))
 			{
 				Globals.Random = new Random(1);
-				ToSession(game, 1, 0, play: false);
+				game.ToSession(1, 0, play: false);
 				int countdown = 0;
 				for (; !(game.State is StateGame); countdown++)
 					game.Frame();
@@ -127,7 +95,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner(trialMode: false))
 			{
-				ToSession(game, 1, 0, downs);
+				game.ToSession(1, 0, downs);
 				Avatar a = Globals.Session.Avatars[0];
 				a.Position = Globals.Level.Traps[0].Position;
 				game.Frame();
@@ -157,7 +125,7 @@ namespace Boost.Tests
 			using (var game = new GameRunner(trialMode: false))
 			{
 				Globals.Random = new Random(1);
-				ToSession(game, 2, 0);
+				game.ToSession(2, 0);
 				Assert.True(game.Heard("multiplayer"));
 				Avatar one = Globals.Session.Avatars[0], two = Globals.Session.Avatars[1];
 				two.Position = Camera + new Vector2(-27, -10);
@@ -194,7 +162,7 @@ namespace Boost.Tests
 			using (var game = new GameRunner())
 			{
 				Globals.Random = new Random(1);
-				ToSession(game, 1, item);
+				game.ToSession(1, item);
 				Assert.Equal(type, Globals.Session.LevelInfo.LevelType);
 				int f = 0, atEnd = -1;
 				// the player does nothing: the avatar rests on the floor inside the screen's inner area
@@ -220,7 +188,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner(trialMode: false))
 			{
-				ToSession(game, players, 0);
+				game.ToSession(players, 0);
 				Avatar a = Globals.Session.Avatars[players - 1], other = Globals.Session.Avatars[0];
 				Gate gate = Globals.Level.Gates[0];
 				Move(game, a, gate.Position + new Vector2(0.5f, 0), gate.Position - new Vector2(2.5f, 0));
@@ -257,7 +225,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner(trialMode: false))
 			{
-				ToSession(game, 1, 0);
+				game.ToSession(1, 0);
 				Avatar a = Globals.Session.Avatars[0];
 				Thwamp thwamp = Globals.Level.Bases.OfType<Thwamp>().Single();
 				Rotator rotator = Globals.Level.Bases.OfType<Rotator>().Single();
@@ -310,7 +278,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner(trialMode: false))
 			{
-				ToSession(game, 3, 0);
+				game.ToSession(3, 0);
 				Avatar a = Globals.Session.Avatars[0];
 				game.Hold(1, "LeftTrigger");
 				game.Frames(30);
@@ -364,7 +332,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner(trialMode: false))
 			{
-				ToSession(game, 1, 0);
+				game.ToSession(1, 0);
 				State playing = game.State;
 				game.Press(1, "Start");
 				game.UntilScreen<ScreenGamePaused>();
@@ -394,7 +362,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner())
 			{
-				ToSession(game, 1, 0, 0, signIn);
+				game.ToSession(1, 0, 0, signIn);
 				State playing = game.State;
 				game.Seconds(2);
 				Globals.Session.Avatars[0].NotifyHit(30);
