@@ -306,5 +306,20 @@ namespace Box2D.XNA
 		// Inverse mass and inertia as the solver sees them: only awake dynamic bodies respond.
 		internal float SolverInvMass { get { return type == BodyType.Dynamic && awake ? invMass : 0f; } }
 		internal float SolverInvI { get { return type == BodyType.Dynamic && awake ? invI : 0f; } }
+
+		// The solver's impulse P applied at r from the centre of mass, as velocity.
+		internal void ApplySolverImpulse(Vector2 P, Vector2 r)
+		{
+			velocity += P * SolverInvMass;
+			angularVelocity += SolverInvI * MathUtils.Cross(r, P);
+		}
+
+		// The solver's position impulse P applied at r from the centre of mass, as a move.
+		internal void ApplySolverPush(Vector2 P, Vector2 r)
+		{
+			center += P * SolverInvMass;
+			angle += SolverInvI * MathUtils.Cross(r, P);
+			UpdateOrigin();
+		}
 	}
 }

@@ -256,11 +256,8 @@ namespace Box2D.XNA
 
 		void ApplyImpulse(Vector2 P)
 		{
-			Body a = fixtureA.body, b = fixtureB.body;
-			a.velocity -= P * a.SolverInvMass;
-			a.angularVelocity -= a.SolverInvI * MathUtils.Cross(rA, P);
-			b.velocity += P * b.SolverInvMass;
-			b.angularVelocity += b.SolverInvI * MathUtils.Cross(rB, P);
+			fixtureA.body.ApplySolverImpulse(-P, rA);
+			fixtureB.body.ApplySolverImpulse(P, rB);
 		}
 
 		// One velocity iteration: friction within the friction cone, then the non-negative normal impulse.
@@ -300,12 +297,8 @@ namespace Box2D.XNA
 			if (k <= 0f)
 				return;
 			Vector2 P = n * (-C / k);
-			a.center -= P * mA;
-			a.angle -= iA * MathUtils.Cross(ra, P);
-			a.UpdateOrigin();
-			b.center += P * mB;
-			b.angle += iB * MathUtils.Cross(rb, P);
-			b.UpdateOrigin();
+			a.ApplySolverPush(-P, ra);
+			b.ApplySolverPush(P, rb);
 		}
 	}
 }

@@ -96,7 +96,7 @@ namespace Box2D.XNA
 		internal void SolveVelocity()
 		{
 			Compute();
-			float mA = bodyA.SolverInvMass, mB = bodyB.SolverInvMass, iA = bodyA.SolverInvI, iB = bodyB.SolverInvI;
+			float iA = bodyA.SolverInvI, iB = bodyB.SolverInvI;
 			if (enableMotor && iA + iB > 0f)
 			{
 				float imp = -(bodyB.angularVelocity - bodyA.angularVelocity - motorSpeed) / (iA + iB);
@@ -109,24 +109,17 @@ namespace Box2D.XNA
 			Vector2 cdot = bodyB.velocity + MathUtils.Cross(bodyB.angularVelocity, rB)
 				- bodyA.velocity - MathUtils.Cross(bodyA.angularVelocity, rA);
 			Vector2 P = SolveK(-cdot);
-			bodyA.velocity -= P * mA;
-			bodyA.angularVelocity -= iA * MathUtils.Cross(rA, P);
-			bodyB.velocity += P * mB;
-			bodyB.angularVelocity += iB * MathUtils.Cross(rB, P);
+			bodyA.ApplySolverImpulse(-P, rA);
+			bodyB.ApplySolverImpulse(P, rB);
 		}
 
 		internal void SolvePosition()
 		{
 			Compute();
-			float mA = bodyA.SolverInvMass, mB = bodyB.SolverInvMass, iA = bodyA.SolverInvI, iB = bodyB.SolverInvI;
 			Vector2 C = bodyB.center + rB - bodyA.center - rA;
 			Vector2 P = SolveK(-C);
-			bodyA.center -= P * mA;
-			bodyA.angle -= iA * MathUtils.Cross(rA, P);
-			bodyA.UpdateOrigin();
-			bodyB.center += P * mB;
-			bodyB.angle += iB * MathUtils.Cross(rB, P);
-			bodyB.UpdateOrigin();
+			bodyA.ApplySolverPush(-P, rA);
+			bodyB.ApplySolverPush(P, rB);
 		}
 	}
 
