@@ -193,7 +193,7 @@ namespace Boost.Tests
 				Vector2 middle = (c.Vertices[0] + c.Vertices[1]) * 0.5f;
 				for (float x = -1.5f; x < 2; x += 0.5f)
 				{
-					Put(avatar, middle + new Vector2(x, 0));
+					GameRunner.Fly(avatar, middle.X + x, middle.Y, 0, 0);
 					game.Frame();
 				}
 			}
@@ -210,16 +210,7 @@ namespace Boost.Tests
 		static void KeepInFog(GameRunner game)
 		{
 			Avatar avatar = Globals.Session.Avatars[0];
-			game.Until(() => { Put(avatar, Globals.Session.ScreenBorder.Position + new Vector2(0, 15)); return !avatar.IsActive; }, 15, "death in the fog");
-		}
-
-		static void Put(Avatar avatar, Vector2 at)
-		{
-			var body = (Box2D.XNA.Body)GameRunner.Field<object>(avatar, "body");
-			if (body == null)
-				return;
-			body.Position = at;
-			body.SetLinearVelocity(Vector2.Zero);
+			game.Until(() => { GameRunner.Fly(avatar, Globals.Session.ScreenBorder.Position.X, Globals.Session.ScreenBorder.Position.Y + 15, 0, 0); return !avatar.IsActive; }, 15, "death in the fog");
 		}
 
 		static LobbyData Lobby(GameRunner game)

@@ -176,6 +176,16 @@ namespace Boost.Tests
 			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
+		/// <summary>Puts the avatar's body at a place with a velocity, as a teleport would; a despawned avatar is left alone.</summary>
+		public static void Fly(Avatar a, float x, float y, float vx, float vy)
+		{
+			var body = Field<Box2D.XNA.Body>(a, "body");
+			if (body == null)
+				return;
+			a.Position = new Vector2(x, y);
+			body.SetLinearVelocity(new Vector2(vx, vy));
+		}
+
 		/// <summary>A new storage folder, holding otodata.xml with the text given.</summary>
 		public static string SaveFolder(string xml = null)
 		{

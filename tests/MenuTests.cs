@@ -92,10 +92,7 @@ namespace Boost.Tests
 			{
 				folder = game.StorageFolder;
 				game.ToMainMenu(1);
-				OpenMainMenuItem(game, 3);
-				game.UntilState<StateMenuOptions>();
-				game.Until(() => Globals.Storage.IsLoadComplete, 10, "storage loaded");
-				game.UntilScreen<ScreenOptions>();
+				ToOptions(game);
 
 				HoldFrames(game, "DPadLeft", 30);              // brightness 1 -> 0.5
 				game.Press(1, "DPadDown");
@@ -222,10 +219,7 @@ namespace Boost.Tests
 			{
 				folder = game.StorageFolder;
 				game.ToMainMenu(1);
-				OpenMainMenuItem(game, 3);
-				game.UntilState<StateMenuOptions>();
-				game.Until(() => Globals.Storage.IsLoadComplete, 10, "storage loaded");
-				game.UntilScreen<ScreenOptions>();
+				ToOptions(game);
 				game.Press(1, "DPadUp");                       // vibration
 				game.Press(1, "DPadLeft");
 				game.Press(1, "B");
@@ -265,6 +259,15 @@ namespace Boost.Tests
 				game.Until(() => Globals.Storage.IsLoadComplete, 10, "storage loaded");
 				AssertOptions(0.2f, 1f, 1f, true);
 			}
+		}
+
+		// Main menu item 3, once storage has loaded and the sliders are shown.
+		static void ToOptions(GameRunner game)
+		{
+			OpenMainMenuItem(game, 3);
+			game.UntilState<StateMenuOptions>();
+			game.Until(() => Globals.Storage.IsLoadComplete, 10, "storage loaded");
+			game.UntilScreen<ScreenOptions>();
 		}
 
 		static void OpenMainMenuItem(GameRunner game, int item)

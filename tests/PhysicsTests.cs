@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -18,23 +17,23 @@ namespace Boost.Tests
 			{
 				// the practice gate stands at (-10,-7), poles at y -5.5 and -8.5, crossed right to left
 				Avatar a = Player();
-				Fly(a, -6, -5.5f, -15, 0);
+				GameRunner.Fly(a, -6, -5.5f, -15, 0);
 				game.Until(() => a.Velocity.X > 0, 1, "bounce off the pole");
 				Assert.True(a.Position.X > -9.2f);
 				game.Frames(10);
 
-				Fly(a, -13.5f, -7, 20, 0);
+				GameRunner.Fly(a, -13.5f, -7, 20, 0);
 				game.Seconds(0.5);
 				Assert.True(a.Position.X > -6);
 				Assert.Equal(0, a.GateCount);
 
-				Fly(a, -6.5f, -7, -20, 0);
+				GameRunner.Fly(a, -6.5f, -7, -20, 0);
 				game.Seconds(0.5);
 				Assert.True(a.Position.X < -14);
 				Assert.Equal(1, a.GateCount);
 
 				// an activated gate lets avatars through its poles
-				Fly(a, -6, -5.5f, -15, 0);
+				GameRunner.Fly(a, -6, -5.5f, -15, 0);
 				game.Seconds(0.5);
 				Assert.True(a.Position.X < -11);
 			}
@@ -47,9 +46,9 @@ namespace Boost.Tests
 			{
 				// the trap is at (14,-8) with radius 2; C is just out of range
 				Avatar a = Player(), b = Globals.Session.AddAvatar(), c = Globals.Session.AddAvatar();
-				Fly(a, 12, -8, 0, -5);
-				Fly(b, 16.5f, -8, 0, -5);
-				Fly(c, 14, -11.6f, 0, -5);
+				GameRunner.Fly(a, 12, -8, 0, -5);
+				GameRunner.Fly(b, 16.5f, -8, 0, -5);
+				GameRunner.Fly(c, 14, -11.6f, 0, -5);
 				game.Frame();
 				Assert.False(a.IsFullHealth);
 				Assert.False(b.IsFullHealth);
@@ -59,7 +58,7 @@ namespace Boost.Tests
 				game.Hears("Gas_Explosion_Damage");
 
 				// the health pack is at (0,9)
-				Fly(a, -3.5f, 9, 10, 0);
+				GameRunner.Fly(a, -3.5f, 9, 10, 0);
 				game.Until(() => a.IsFullHealth, 1, "healed");
 				Assert.True(a.Position.X > -2.1f);
 			}
@@ -72,20 +71,20 @@ namespace Boost.Tests
 			{
 				// the bumper is at (16,6) with radius 2
 				Avatar a = Player();
-				Fly(a, 16, 10, 0, -8);
+				GameRunner.Fly(a, 16, 10, 0, -8);
 				game.Until(() => a.Velocity.Y > 0, 1, "bounce off the bumper");
 				Assert.True(a.Velocity.Length() > 12);
 				game.Hears("Bounce");
 
 				// the screen border's left side is at x = -30
-				Fly(a, -26, 0, -20, 0);
+				GameRunner.Fly(a, -26, 0, -20, 0);
 				game.Until(() => a.Velocity.X > 0, 1, "bounce off the border");
 				game.Frames(10);
 				Assert.True(a.Position.X > -29.1f);
 
 				Avatar b = Globals.Session.AddAvatar();
-				Fly(a, -4, -2, 6, 0);
-				Fly(b, 4, -2, -6, 0);
+				GameRunner.Fly(a, -4, -2, 6, 0);
+				GameRunner.Fly(b, 4, -2, -6, 0);
 				float closest = float.MaxValue;
 				game.Until(() =>
 				{
@@ -105,13 +104,13 @@ namespace Boost.Tests
 				// the floor top is at y = -12; after 2 s the block (4 wide, centre x 10) slides to x 19, into
 				// the wall at x = 21. It pushes the avatar freely until there is less than 2 left to the wall.
 				Avatar crushed = Player(), resting = Globals.Session.AddAvatar();
-				Fly(crushed, 17, -11, 0, 0);
-				Fly(resting, 5, -11, 0, 0);
+				GameRunner.Fly(crushed, 17, -11, 0, 0);
+				GameRunner.Fly(resting, 5, -11, 0, 0);
 
 				// the door hangs from (-20,-2) down to y = -10
 				Avatar pushing = Globals.Session.AddAvatar();
 				Body door = Globals.Level.Bases[3].Body;
-				Fly(pushing, -15, -6, -10, 0);
+				GameRunner.Fly(pushing, -15, -6, -10, 0);
 				game.Until(() => door.Rotation < -0.1f, 1, "door swings");
 				Assert.True(pushing.Velocity.X > -5);
 
@@ -130,24 +129,24 @@ namespace Boost.Tests
 			{
 				// checkpoint 0 is the line x = -3 (y -12..-4), checkpoint 1 the line x = 3 (y -2..6)
 				Avatar a = Player(), b = Globals.Session.AddAvatar();
-				Fly(b, -5.5f, -8, 3, 0);
+				GameRunner.Fly(b, -5.5f, -8, 3, 0);
 				game.Until(() => b.Position.X > -3.8f, 1, "touching");
-				Fly(b, b.Position.X, -8, -3, 0);
+				GameRunner.Fly(b, b.Position.X, -8, -3, 0);
 				game.Seconds(0.5);
 				Assert.Equal(CheckpointAward.NotYet, b.GetCheckpoint(0));
 
-				Fly(a, -6, -6, 10, 0);
+				GameRunner.Fly(a, -6, -6, 10, 0);
 				game.Seconds(0.6);
 				Assert.Equal(CheckpointAward.Won, a.GetCheckpoint(0));
 
 				// the trigger (6..8, 8..10) turns the rotator the other way
 				Body rotator = Globals.Level.Bases[2].Body;
 				Assert.True(rotator.GetAngularVelocity() < 0);
-				Fly(b, 3.5f, 9, 5, 0);
+				GameRunner.Fly(b, 3.5f, 9, 5, 0);
 				game.Until(() => rotator.GetAngularVelocity() > 0, 1, "trigger");
 
 				// touching checkpoint 1 from the right, then respawning at (0,0) on its left side
-				Fly(b, 3.5f, 2, 0, 0);
+				GameRunner.Fly(b, 3.5f, 2, 0, 0);
 				game.Frames(2);
 				b.Despawn();
 				game.Frames(10);
@@ -185,14 +184,6 @@ namespace Boost.Tests
 		static Avatar Player()
 		{
 			return Globals.Session.Avatars.First(a => a != null && !a.IsPracticeDummy);
-		}
-
-		// Puts the avatar's body at a place with a velocity, as a teleport would.
-		static void Fly(Avatar a, float x, float y, float vx, float vy)
-		{
-			var body = (Body)typeof(Avatar).GetField("body", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(a);
-			a.Position = new Vector2(x, y);
-			body.SetLinearVelocity(new Vector2(vx, vy));
 		}
 	}
 }
