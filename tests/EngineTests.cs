@@ -80,6 +80,29 @@ namespace Boost.Tests
 		}
 
 		[Fact]
+		public void StaticContentLoadsOnceAndUnloadsWhenTheLastHolderReleases()
+		{
+			using (var engine = new Engine())
+			{
+				int loads = 0;
+				var shared = new StaticContent<TestBatch>(callback => { loads++; var b = new TestBatch(); b.Start(callback); return b; });
+				shared.AddRef();
+				shared.AddRef();
+				var batch = shared.Content;
+				Wait(() => batch.IsLoaded);
+				shared.Release();
+				Flush();
+				Assert.True(batch.IsLoaded);
+				Assert.Same(batch, shared.Content);
+				shared.Release();
+				Flush();
+				Assert.False(batch.IsLoaded);
+				Assert.Null(shared.Content);
+				Assert.Equal(1, loads);
+			}
+		}
+
+		[Fact]
 		public void LoadingServiceRunsInQueueOrderDrainsOnDisposeThenRunsInline()
 		{
 			using (var engine = new Engine())
@@ -176,6 +199,7 @@ namespace Boost.Tests
 				// character has left 64, right 704, advance 768 except '?' (right 576)
 				Assert.Equal(new Rectangle(11, 6, 53, 40), font.MeasureString(10, 20, "Boost\nGo"));
 				Assert.Equal(new Rectangle(10, 6, 0, 18), font.MeasureString(10, 20, ""));
+				Assert.Equal(new Rectangle(10, 6, 0, 40), font.MeasureString(10, 20, "\n\n"));
 				Assert.Equal(new Rectangle(11, 6, 8, 18), font.MeasureString(10, 20, "?"));
 				Assert.Equal(font.MeasureString(10, 20, "?"), font.MeasureString(10, 20, "\u00e9"));
 			}

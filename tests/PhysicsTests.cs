@@ -101,6 +101,10 @@ namespace Boost.Tests
 		{
 			using (var game = PracticeCube(TestLevel()))
 			{
+				// the hollow frame is drawn as one outline bridged out to a padded box: 4 + 7 vertices
+				Assert.Contains(Globals.Level.Artwork.Polygons, p => !p.IsHollow && p.Vertices.Count == 11);
+				Assert.DoesNotContain(Globals.Level.Artwork.Polygons, p => p.IsHollow);
+
 				// the floor top is at y = -12; after 2 s the block (4 wide, centre x 10) slides to x 19, into
 				// the wall at x = 21. It pushes the avatar freely until there is less than 2 left to the wall.
 				Avatar crushed = Player(), resting = Globals.Session.AddAvatar();
@@ -152,6 +156,22 @@ namespace Boost.Tests
 				game.Frames(10);
 				Assert.True(b.IsActive);
 				Assert.Equal(CheckpointAward.NotYet, b.GetCheckpoint(1));
+			}
+		}
+
+		[Fact]
+		public void CheckpointAndTrapOnAMovingBaseActWhereTheBaseCarriesThem()
+		{
+			using (var game = PracticeCube(TestLevel()))
+			{
+				// the block's base has its origin at (10,-7.5); it carries the line x = 10 (y -2..1) and a trap at (-12,4)
+				Avatar a = Player(), b = Globals.Session.AddAvatar();
+				GameRunner.Fly(a, 8, 0, 10, 0);
+				GameRunner.Fly(b, -12, 7, 0, -5);
+				game.Seconds(0.5);
+				Assert.Equal(CheckpointAward.Won, a.GetCheckpoint(0));
+				Assert.False(b.IsFullHealth);
+				game.Hears("Gas_Explosion_Damage");
 			}
 		}
 

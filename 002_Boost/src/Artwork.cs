@@ -152,7 +152,7 @@ namespace Boost
                 // Reversing the list flips the winding, so the outline is traversed with the
                 // interior on the other side.
                 verts.Reverse();
-                Polygon p = new Polygon { Vertices = verts, Base = polygon.Base, Layer = polygon.Layer, IsHollow = false, Edging = polygon.Edging };
+                polygon = new Polygon { Vertices = verts, Base = polygon.Base, Layer = polygon.Layer, IsHollow = false, Edging = polygon.Edging };
             }
             Polygons.Add(polygon);
         }

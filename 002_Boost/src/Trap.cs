@@ -123,9 +123,10 @@ namespace Boost
                 return;
             }
 
+            Vector2 position = levelBase.Transform(Position);
             AABB aabb = new AABB();
-            aabb.lowerBound = Position - new Vector2(Radius, Radius);
-            aabb.upperBound = Position + new Vector2(Radius, Radius);
+            aabb.lowerBound = position - new Vector2(Radius, Radius);
+            aabb.upperBound = position + new Vector2(Radius, Radius);
             // Damages every avatar in range, not only the one that touched; TestCircle refines the
             // box query.
             physics.QueryAABB(QueryAABBCallback, CollisionFilter.Player, ref aabb);
@@ -137,7 +138,7 @@ namespace Boost
             // Particles are emitted on the render pass, so the flag is set here and cleared there.
             Globals.Level.WakeRender(this);
             
-            Globals.AudioService.PlaySound(Position, "Gas_Explosion_Damage");
+            Globals.AudioService.PlaySound(position, "Gas_Explosion_Damage");
         }
 
         public void EndContact(Contact contact, Fixture fixture, IContactNotify other)
@@ -160,7 +161,7 @@ namespace Boost
             Avatar a = fixture.fixture.GetUserData() as Avatar;
             if (a != null)
             {
-                if (a.TestCircle(Position, Radius))
+                if (a.TestCircle(levelBase.Transform(Position), Radius))
                 {
                     switch (Globals.Session.Difficulty)
                     {

@@ -181,9 +181,9 @@ namespace Boost.Engine.Font
 				}
 			}
 
-			// An empty string yields a zero-width rectangle at the start point instead of
-			// int.MinValue and int.MaxValue bounds.
-			if (s.Length == 0)
+			// A string with no ink (empty or only newlines) yields a zero-width rectangle at the
+			// start point instead of int.MinValue and int.MaxValue bounds.
+			if (l > r)
 			{
 				l = x;
 				r = x;

@@ -15,8 +15,8 @@ namespace Boost.Engine.IO
         public static string RelativePathTo ( string basePath , string targetPath )
         {
             // The trailing separator makes every base directory segment end in a separator, so
-            // each pass of the loop sees one.
-            basePath = Path.GetDirectoryName( Path.GetFullPath( basePath ) ) + Path.DirectorySeparatorChar ;
+            // each pass of the loop sees one. A root directory already ends in one.
+            basePath = Path.GetDirectoryName( Path.GetFullPath( basePath ) ).TrimEnd( DirectorySeparatorChars ) + Path.DirectorySeparatorChar ;
             targetPath = Path.GetFullPath( targetPath ) ;
 
             string rootA = Path.GetPathRoot( basePath ) ;

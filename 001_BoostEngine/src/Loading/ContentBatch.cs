@@ -197,15 +197,16 @@ namespace Boost.Engine.Loading
 
         private void DoUnload ()
         {
-            // Nothing is unloaded if loading failed. The content manager is then kept as it is.
+            // Nothing is unloaded if loading failed, but the content manager is still disposed
+            // with whatever it loaded before the failure.
             if ( isLoaded )
             {
                 isLoaded = false ;
 
                 DoUnloadContent() ;
-
-                SafeDispose.Dispose( ref contentManager ) ;
             }
+
+            SafeDispose.Dispose( ref contentManager ) ;
         }
 
         protected virtual void DoLoadContent ()

@@ -46,6 +46,8 @@ namespace Boost.Engine.Loading
 			{
 				if (content == null)
 					content = loadContent(loadCallback);
+				else
+					content.AddRef();
 			}
 		}
 

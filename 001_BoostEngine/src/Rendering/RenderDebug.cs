@@ -102,8 +102,9 @@ namespace Boost.Engine.Rendering
 
 		public void End()
 		{
-			// An empty buffer is not rendered and stays assigned; the next Begin replaces it.
-			if (currentBuffer.Count > 0)
+			// An empty buffer is queued too, so it drops its effect reference and is recycled; it
+			// draws nothing.
+			if (currentBuffer != null)
 			{
 				Services.RenderingService.Render(currentBuffer);
 				currentBuffer = null;
@@ -181,7 +182,7 @@ namespace Boost.Engine.Rendering
 
 			public void Render(IServiceProvider services, GraphicsDevice graphics)
 			{
-				if (content != null && content.IsLoaded)
+				if (content != null && content.IsLoaded && Count > 0)
 				{
 					content.Effect.Parameters["World"].SetValue(Matrix.Identity);
 					content.Effect.Parameters["View"].SetValue(camera.ViewMatrix);

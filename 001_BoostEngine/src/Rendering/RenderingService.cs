@@ -304,7 +304,7 @@ namespace Boost.Engine.Rendering
                     }
                 }
 
-                graphics.Clear( ClearOptions.Target | ClearOptions.DepthBuffer , clearColor , 0.0f , 0 ) ;
+                graphics.Clear( ClearOptions.Target | ClearOptions.DepthBuffer , clearColor , 1.0f , 0 ) ;
             }
         }
 
