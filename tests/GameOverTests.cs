@@ -58,6 +58,11 @@ namespace Boost.Tests
 			{
 				game.ToSession(1, 0, 0, true);
 				Assert.Equal(LevelType.Trial, Globals.Session.LevelInfo.LevelType);
+				State playing = game.State;
+				game.Press(1, "Start");
+				game.UntilScreen<ScreenGamePaused>();
+				game.Press(1, "B");
+				game.Until(() => game.State == playing, 5, "resumed");
 				UntilGameOverScreen(game, 30);
 				Assert.True(Globals.Session.Results.LevelComplete);
 				Assert.Equal(GameOverTitle.None, GameRunner.Field<object>(GameRunner.Field<object>(game.State, "screen"), "title"));
@@ -68,9 +73,11 @@ namespace Boost.Tests
 				Assert.IsType<StateGameOver>(game.State);
 				Assert.Equal(0, Globals.Interface.GetMenuSelected());
 
+				game.ForgetCues();
 				game.Press(1, "DPadDown");
 				game.Press(1, "A");
 				game.UntilState<StateLobby>();
+				game.Hears("menu1");                           // the pause's menu music was let go on resume
 			}
 		}
 
@@ -141,11 +148,13 @@ namespace Boost.Tests
 				game.ToSession(1, 0, 1, false);
 				KeepInFog(game);
 				UntilGameOverScreen(game, 5);
+				State over = game.State;
 				game.ForgetCues();
 				game.Press(1, "A");
 				Assert.False(game.Heard("Marketplace: the store can't be reached; nothing bought, the game stays in trial mode"));
 				game.UntilState<StateGame>(2);
 				game.Frames(2);
+				Assert.DoesNotContain(over, GameRunner.SignInListeners());
 				Assert.True(game.Heard("singleplayer"));
 				Assert.True(Globals.Session.Avatars[0].IsActive && Globals.Session.Avatars[0].IsFullHealth);
 				Assert.True(Globals.Session.ScreenBorder.Position.X < 1);

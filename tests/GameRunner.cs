@@ -176,6 +176,13 @@ namespace Boost.Tests
 			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
+		/// <summary>What listens for sign-in changes now.</summary>
+		public static object[] SignInListeners()
+		{
+			var handler = (Delegate)typeof(XnaGamerServices).GetField("SignInChangedHandler", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			return Array.ConvertAll(handler.GetInvocationList(), d => d.Target);
+		}
+
 		/// <summary>Puts the avatar's body at a place with a velocity, as a teleport would; a despawned avatar is left alone.</summary>
 		public static void Fly(Avatar a, float x, float y, float vx, float vy)
 		{

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using Boost.Engine;
+using Boost.Engine.Threading;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -16,6 +17,7 @@ namespace Boost.Tests
 		[Fact]
 		public void IntroPlaysToItsEndThenPressStartShowsWithMenuMusic()
 		{
+			BatchM batchM;
 			using (var game = new GameRunner())
 			{
 				game.UntilState<StateBrandMovie>();
@@ -31,7 +33,10 @@ namespace Boost.Tests
 				Assert.True(clock.Elapsed.TotalSeconds > 2);
 				game.Hears("menu1", 5);
 				Assert.Same(Pages.PressStart, game.Screen);
+				batchM = Globals.BatchM;
 			}
+			// the movie's batch is let go at shutdown, with every reference the intro took
+			Assert.False(batchM.IsLoaded);
 		}
 
 		[Fact]
@@ -164,8 +169,10 @@ namespace Boost.Tests
 				game.Press(1, "LeftShoulder");
 				Assert.Equal("Bob", ShownAccount(game).GamerTag);
 
+				State medals = game.State;
 				game.Press(1, "B");
 				game.UntilState<StateMenu>();
+				Assert.DoesNotContain(medals, GameRunner.SignInListeners());
 			}
 		}
 
@@ -184,6 +191,34 @@ namespace Boost.Tests
 				object screen = GameRunner.Field<object>(game.State, "screen");
 				Assert.Null(GameRunner.Field<AccountData>(screen, "account"));
 				Assert.True(GameRunner.Field<bool>(screen, "accountIsDevicePresent"));   // "no signed in or saved accounts"
+			}
+		}
+
+		[Fact]
+		public void MedalsShouldersDoNothingWhileTheSaveIsStillLoading()
+		{
+			string folder = GameRunner.SaveFolder();
+			string file = SaveFile(folder);
+			// a named pipe: the storage thread's read waits until the test writes the save
+			Process.Start(new ProcessStartInfo("mkfifo") { ArgumentList = { file } }).WaitForExit();
+			using (var game = new GameRunner(storageFolder: folder))
+			{
+				game.ToMainMenu(1);
+				OpenMainMenuItem(game, 2);
+				game.UntilState<StateMenuMedals>();
+				game.UntilScreen<ScreenMedals>();
+				try
+				{
+					game.Press(1, "LeftShoulder");
+					game.Press(1, "RightShoulder");
+					Assert.False(Globals.Storage.IsLoadComplete);
+				}
+				finally
+				{
+					Process.Start(new ProcessStartInfo("sh") { ArgumentList = { "-c", "echo \"$1\" > \"$0\"", file, "<otodata><account gamertag='Alice'/><account gamertag='Bob'/></otodata>" } }).WaitForExit();
+				}
+				game.Until(() => GameRunner.Field<object>(game.State, "gamerTags") != null, 10, "the account list");
+				Assert.Equal("Alice", ShownAccount(game).GamerTag);
 			}
 		}
 
@@ -234,6 +269,27 @@ namespace Boost.Tests
 				Assert.Same(Pages.QuitFadeOut, game.Screen);
 			}
 			Assert.Contains("enabled=\"false\"", File.ReadAllText(SaveFile(folder)));
+		}
+
+		[Fact]
+		public void SaveWritesTheDataAsSubmittedWhileTheMainThreadEditsOn()
+		{
+			using (var game = new GameRunner())
+			using (var busy = new ManualResetEventSlim())
+			using (var saved = new ManualResetEventSlim())
+			{
+				game.ToMainMenu(1);
+				game.Until(() => Globals.Storage.IsLoadComplete, 10, "storage loaded");
+				var work = GameRunner.Field<WorkQueue<Action>>(Globals.Storage, "work");
+				work.Enqueue(() => busy.Wait());               // the storage thread is still writing an earlier save
+				Globals.Options.Vibration = false;
+				Globals.Storage.SubmitChangedData();
+				work.Enqueue(() => saved.Set());
+				Globals.Options.Vibration = true;
+				busy.Set();
+				Assert.True(saved.Wait(5000));
+				Assert.Contains("enabled=\"false\"", File.ReadAllText(game.SaveFile));
+			}
 		}
 
 		[Fact]

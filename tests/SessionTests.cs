@@ -368,6 +368,7 @@ namespace Boost.Tests
 				Globals.Session.Avatars[0].NotifyHit(30);
 				game.Press(1, "Start");
 				game.UntilScreen<ScreenGamePaused>();
+				State paused = game.State;
 				game.ForgetCues();
 				game.Press(1, "DPadDown");
 				game.Press(1, "A");
@@ -385,6 +386,7 @@ namespace Boost.Tests
 				Assert.True(game.Heard("singleplayer"));
 				Assert.True(Camera.X < 2);
 				Assert.True(Globals.Session.Avatars[0].IsFullHealth);
+				Assert.DoesNotContain(paused, GameRunner.SignInListeners());
 			}
 		}
 	}

@@ -54,7 +54,7 @@ namespace Boost
 			string basePath = Path.GetDirectoryName(path);
 
 			// read the level file
-			using (var r = new XmlReaderEx(XmlReader.Create(openStream(path))))
+			using (var r = new XmlReaderEx(XmlReader.Create(openStream(path), XmlReaderEx.Settings)))
 			{
 				r.Read();
 				r.ReadStartElement("level");

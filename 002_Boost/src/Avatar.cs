@@ -541,6 +541,7 @@ namespace Boost
             {
                 Globals.AudioService.PlaySound(Position, "Crushed");
                 health = 0;
+                crushedTime = 0;
             }
 
             if (health <= 0)

@@ -49,7 +49,7 @@ namespace Boost
 			Color		fringe	= Color.Black;
 			// Reader creation and parsing assume openStream returns an open stream for path; the
 			// using block disposes the reader when parsing ends.
-			using (var reader = new Boost.Engine.Xml.XmlReaderEx(XmlReader.Create(openStream(path))))
+			using (var reader = new Boost.Engine.Xml.XmlReaderEx(XmlReader.Create(openStream(path), Boost.Engine.Xml.XmlReaderEx.Settings)))
 			{
 				reader.Read(); // xml
 

@@ -287,11 +287,11 @@ namespace Boost
 			// content from.
 			SafeDispose.Dispose(ref Globals.Session);
 			SafeDispose.Dispose(ref Globals.Level);
-			// Batch M is not disposed here, unlike batches A to D.
 			SafeDispose.Dispose(ref Globals.BatchA);
 			SafeDispose.Dispose(ref Globals.BatchB);
 			SafeDispose.Dispose(ref Globals.BatchC);
 			SafeDispose.Dispose(ref Globals.BatchD);
+			SafeDispose.Dispose(ref Globals.BatchM);
 
 			// dispose the storage container
 			SafeDispose.Dispose(ref Globals.Storage);

@@ -152,8 +152,9 @@ namespace Boost
 
         public void KillVibration()
         {
-            // Stored strengths are not reset, so the next Vibrate still takes the maximum against
-            // them.
+            // Stored strengths are reset too, so the next Vibrate starts from its own.
+            vibrationLeft = 0;
+            vibrationRight = 0;
             vibrationTimer = 0;
             GamePad.SetVibration(index, 0f, 0f);
         }

@@ -87,19 +87,19 @@ namespace Boost
 					Services.RenderingService.BeginFrame(Color.Black);
 
 					// profile begin rendering
-					BeginFrameTicks = timer.ElapsedTicks - AudioTicks;
+					BeginFrameTicks = timer.ElapsedTicks - UpdateTicks - AudioTicks;
 
 					// call game render method
 					Globals.Game.Render(time);
 
 					// profile render
-					RenderTicks = timer.ElapsedTicks - BeginFrameTicks;
+					RenderTicks = timer.ElapsedTicks - UpdateTicks - AudioTicks - BeginFrameTicks;
 
 					// end the rendering frame
 					Services.RenderingService.EndFrame();
 
 					// profile end rendering
-					EndFrameTicks = timer.ElapsedTicks - RenderTicks;
+					EndFrameTicks = timer.ElapsedTicks - UpdateTicks - AudioTicks - BeginFrameTicks - RenderTicks;
 				}
 			}
 

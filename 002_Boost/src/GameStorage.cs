@@ -114,10 +114,11 @@ namespace Boost
         // such that a method in this class never calls the OODT.
         public void SubmitChangedData()
         {
-            // A copy is saved so the main thread can keep editing the data while the storage
-            // thread writes it. This must not be called before IsLoadComplete, or storageData is
-            // still null.
-            work.Enqueue(() => SaveData(storageData.Duplicate()));
+            // A copy taken here on the main thread is saved, so the main thread can keep editing
+            // the data while the storage thread writes it. This must not be called before
+            // IsLoadComplete, or storageData is still null.
+            GameStorageData copy = storageData.Duplicate();
+            work.Enqueue(() => SaveData(copy));
         }
 
 

@@ -186,7 +186,7 @@ namespace Boost
 			Bases.Clear();
 			Bases.Add(new Static());
 
-			using (var xr = new XmlReaderEx(XmlReader.Create(OpenFile(filename))))
+			using (var xr = new XmlReaderEx(XmlReader.Create(OpenFile(filename), XmlReaderEx.Settings)))
 			{
 				xr.Read();
 				xr.ReadStartElement("level");

@@ -594,7 +594,7 @@ namespace Boost {
                     DrawBox(ref vcount,
                             avatars[i].Position + shadowOffset * avatars[i].Scale,
                             batchC.WeightFill.Width * avatars[i].Scale,
-                            batchC.WeightShadow.Height * avatars[i].Scale,
+                            batchC.WeightFill.Height * avatars[i].Scale,
                              avatarZ - i * RenderGameplay.zBodge,
                              Color.Lerp(Color.Transparent, avatars[i].FillColor,
                              avatars[i].WeightVisible),

@@ -65,9 +65,6 @@ namespace Boost
 			// play?
 			if (action == RenderMovieAction.Start)
 			{
-				
-				// Start and Stop return without releasing the batch; only the unloaded path and
-				// the render path call Release.
 				batchM.VideoPlayer.Play(batchM.Video);
 			}
 
@@ -108,10 +105,10 @@ namespace Boost
 					batchM.SpriteBatch.Draw(texture, bounds, Color.White);
 					batchM.SpriteBatch.End();
 				}
-
-				// release batch
-				SafeRelease.Release(ref batchM);
 			}
+
+			// release batch
+			SafeRelease.Release(ref batchM);
 		}
 	}
 }

@@ -72,8 +72,8 @@ namespace Boost
         {
             get
             {
-                // With no title the screen is drawn over the running game rather than replacing
-                // it.
+                // A titled screen dims the game beneath it; with no title (the end of the trial)
+                // the game stays bright under the lower menu.
                 return title != GameOverTitle.None;
             }
         }

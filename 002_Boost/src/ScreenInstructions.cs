@@ -92,7 +92,7 @@ namespace Boost
                     break;
 
                 case InstructionsItems.Controls:
-                    DrawController(this.paneAlpha, 590, 185);
+                    DrawController(paneAlpha, 590, 185);
                     break;
 
                 case InstructionsItems.Gates:

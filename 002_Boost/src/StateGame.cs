@@ -41,9 +41,9 @@ namespace Boost
 
             if (XnaGamerServices.IsGuideVisible)
             {
-                // Does not return, so the rest of this update still runs in the same frame as the
-                // state change.
-                Globals.Game.SetState(new StateGuideVisible(this)); // return will happen automatically
+                // Returns, so nothing else of this update runs in the frame of the state change.
+                Globals.Game.SetState(new StateGuideVisible(this));
+                return;
             }
 
             // Returning from the pause menu, restore the countdown screen

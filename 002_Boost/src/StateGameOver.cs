@@ -62,7 +62,7 @@ namespace Boost
                 screen = ConstructScreen();
 
                 // Subscribing and calling once fills names and the buy flag before the screen is
-                // shown; InterfaceCancel unsubscribes.
+                // shown; InterfaceCancel and restart unsubscribe.
                 XnaGamerServices.SignInChanged += UpdateSignIn;
                 UpdateSignIn(this, EventArgs.Empty);
                 Globals.Interface.SetScreen(screen);
@@ -116,6 +116,7 @@ namespace Boost
                     // starts.
                     Globals.Session.Reset();
                     Globals.Session.UnPause();
+                    XnaGamerServices.SignInChanged -= UpdateSignIn;
                     if (Globals.Session.IsSinglePlayer)
                     {
                         Globals.Session.StartGame();

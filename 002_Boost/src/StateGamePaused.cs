@@ -80,7 +80,7 @@ namespace Boost
 					if (Globals.Session.IsSinglePlayer)
 					{
 						Globals.Session.StartGame();
-						Globals.Game.SetState(new StateGame());
+						LeavePause(new StateGame());
 					}
 					else
 					{
@@ -89,7 +89,7 @@ namespace Boost
 							if (a != null)
 								a.StartStationKeeping();
 						}
-						Globals.Game.SetState(new StateGameStart(null));
+						LeavePause(new StateGameStart(null));
 					}
 				}
 			}
@@ -105,6 +105,7 @@ namespace Boost
 		public override void InterfaceCancel()
 		{
 			avatar.SetController(controller);
+			Globals.AudioService.PlayMenuMusic(null);
 			LeavePause(stateGame);
 		}
 

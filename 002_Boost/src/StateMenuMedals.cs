@@ -17,17 +17,18 @@ namespace Boost
 
         List<string> gamerTags;
         int index;
+        EventHandler signInChanged;
         #endregion
         #region Other Methods
         public override bool InterfaceInput(Controller controller)
         {
             int newIndex = index;
             // Adding Count−1 instead of subtracting 1 keeps the value non-negative before the
-            // modulo. For example, with index 0 and 3 tags the result is 2. This throws if
-            // gamerTags is still null.
-            if (controller.WasPressed(Buttons.LeftShoulder))
+            // modulo. For example, with index 0 and 3 tags the result is 2. Until storage has
+            // loaded there are no tags, and the shoulders do nothing.
+            if (gamerTags != null && controller.WasPressed(Buttons.LeftShoulder))
                 newIndex = index + gamerTags.Count - 1;
-            if (controller.WasPressed(Buttons.RightShoulder))
+            if (gamerTags != null && controller.WasPressed(Buttons.RightShoulder))
                 newIndex = index + 1;
             // With no tags the modulo is skipped, so the index can move off range. UpdateAccount
             // then yields no account.
@@ -97,6 +98,7 @@ namespace Boost
         #region Other Methods
         public override void InterfaceCancel()
         {
+            XnaGamerServices.SignInChanged -= signInChanged;
             Globals.Game.SetState(new StateMenu());
         }
         #endregion
@@ -124,7 +126,7 @@ namespace Boost
                 Globals.Interface.StopBackground();
 
                 // Rebuild the tag list whenever anyone signs in or out.
-                EventHandler signInChanged = delegate(object sender, EventArgs e)
+                signInChanged = delegate(object sender, EventArgs e)
                 {
                     UpdateGamerTags();
                 };

@@ -35,7 +35,7 @@ namespace Boost
 		{
 			// Draws eight dashes around a 1.2 radius circle: each covers one sixteenth of a turn,
 			// followed by an equal gap.
-			for (int a = 0; a <= 16; a += 2)
+			for (int a = 0; a < 16; a += 2)
 			{
 				double angle = Math.PI * 0.125 * a;
 				d.MoveTo(player.Position + new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * 1.2f);
