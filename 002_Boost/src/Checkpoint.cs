@@ -40,11 +40,11 @@ namespace Boost
         #region Fields
 
         public List<Vector2> Vertices;
+        public Base LevelBase;
 
         private Set32 newContacts;
         private Set32 contacts;
         private float approachDirection;
-        private Base levelBase;
 
         #endregion // Fields
 
@@ -68,7 +68,7 @@ namespace Boost
             fd.isSensor = true;
             fd.userData = this;
             fd.filterCategory = 3;
-            levelBase = b;
+            LevelBase = b;
 
             b.Body.CreateFixture(fd);
         }
@@ -89,7 +89,7 @@ namespace Boost
                 // newContacts also covers avatars that touched and left within the same step.
                 if (avatar != null && (contacts.Contains(avatar.Index) || newContacts.Contains(avatar.Index)))
                 {
-                    float dot = Vector2.Dot(avatar.Position - levelBase.Transform(Vertices[0]), GetDirection());
+                    float dot = Vector2.Dot(avatar.Position - LevelBase.Transform(Vertices[0]), GetDirection());
                     // A sign opposite to approachDirection means the avatar is now on the far side
                     // of the line.
                     if (dot * approachDirection < 0f)
@@ -113,14 +113,14 @@ namespace Boost
 
         private Vector2 GetDirection()
         {
-            Vector2 edge = levelBase.Transform(Vertices[1]) - levelBase.Transform(Vertices[0]);
+            Vector2 edge = LevelBase.Transform(Vertices[1]) - LevelBase.Transform(Vertices[0]);
             return Vector2.Normalize(new Vector2(-edge.Y, edge.X));
         }
 
         public Vector2 GetRespawnPoint(int respawnCount, int index)
         {
-            Vector2 midpoint = (levelBase.Transform(Vertices[0]) + levelBase.Transform(Vertices[1])) * 0.5f;
-            Vector2 direction = Vector2.Normalize(levelBase.Transform(Vertices[1]) - levelBase.Transform(Vertices[0]));
+            Vector2 midpoint = (LevelBase.Transform(Vertices[0]) + LevelBase.Transform(Vertices[1])) * 0.5f;
+            Vector2 direction = Vector2.Normalize(LevelBase.Transform(Vertices[1]) - LevelBase.Transform(Vertices[0]));
             // Spreads respawnCount points evenly around the midpoint, e.g. 3 points give offsets
             // -2.05, 0 and 2.05.
             float scale = (respawnCount - 1) * -0.5f * AvatarSeparation;
@@ -154,7 +154,7 @@ namespace Boost
                 // zero.
                 if (approachDirection == 0f)
                 {
-                    approachDirection = Vector2.Dot(avatar.Position - levelBase.Transform(Vertices[0]), GetDirection());
+                    approachDirection = Vector2.Dot(avatar.Position - LevelBase.Transform(Vertices[0]), GetDirection());
                 }
 
                 newContacts.Add(avatar.Index);

@@ -258,8 +258,8 @@ namespace Boost
             {
                 foreach (var checkpoint in Globals.Level.Checkpoints)
                 {
-                    var e1 = checkpoint.Vertices[0];
-                    var e2 = checkpoint.Vertices[1];
+                    var e1 = checkpoint.LevelBase.Transform(checkpoint.Vertices[0]);
+                    var e2 = checkpoint.LevelBase.Transform(checkpoint.Vertices[1]);
                     var d2 = e2 - e1;
                     float t;
                     float u;
