@@ -292,8 +292,8 @@ namespace Boost
         }
 
         /// <summary>
-        /// Puts the camera back at the route start with zoom 1, and sets frozen so the next Update
-        /// wakes the body with frozenVelocity.
+        /// Puts the camera back at the route start with zoom 1, no pause and not at its end, and
+        /// sets frozen so the next Update wakes the body with frozenVelocity.
         /// </summary>
         public void Reset()
         {
@@ -301,9 +301,12 @@ namespace Boost
             this.previousPosition = this.body.Position;
             this.routeSegment = -1;
             this.distance = 0;
+            this.pauseTime = 0;
             this.zoom = 1;
             this.zoomTarget = 1;
             this.zoomPerSecond = 0.1f;
+            this.UpdateLoop();
+            this.atEnd = false;
             this.frozen = true;
         }
 
