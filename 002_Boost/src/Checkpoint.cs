@@ -119,8 +119,10 @@ namespace Boost
 
         public Vector2 GetRespawnPoint(int respawnCount, int index)
         {
-            Vector2 midpoint = (LevelBase.Transform(Vertices[0]) + LevelBase.Transform(Vertices[1])) * 0.5f;
-            Vector2 direction = Vector2.Normalize(LevelBase.Transform(Vertices[1]) - LevelBase.Transform(Vertices[0]));
+            Vector2 start = LevelBase.Transform(Vertices[0]);
+            Vector2 end = LevelBase.Transform(Vertices[1]);
+            Vector2 midpoint = (start + end) * 0.5f;
+            Vector2 direction = Vector2.Normalize(end - start);
             // Spreads respawnCount points evenly around the midpoint, e.g. 3 points give offsets
             // -2.05, 0 and 2.05.
             float scale = (respawnCount - 1) * -0.5f * AvatarSeparation;
