@@ -227,6 +227,24 @@ namespace Boost.Tests
 			UntilScreen<ScreenMenu>();
 		}
 
+		/// <summary>Main menu "instructions" and "practice cube"; or, given a level, that level loaded as the practice cube is.</summary>
+		public void ToPracticeCube(LevelInfo level = null)
+		{
+			ToMainMenu();
+			if (level == null)
+			{
+				Press(1, "DPadDown");
+				Press(1, "A");
+				UntilState<StatePracticeInstructions>();
+				UntilMenu();
+				Press(1, "A");
+			}
+			else
+				Game.SetState(new StateLoadLevel(level));
+			UntilState<StatePracticeCube>();
+			Frame();
+		}
+
 		/// <summary>Main menu "play", the lobby (pads 2.. join, all ready), the level's item and the difficulty; then the countdown and play.</summary>
 		public void ToSession(int players, int item, int difficultyDowns = 0, bool signIn = false, bool play = true)
 		{

@@ -16,7 +16,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner())
 			{
-				ToPractice(game);
+				game.ToPracticeCube();
 				Avatar[] dummies = Globals.Session.Avatars.Where(a => a != null && a.IsPracticeDummy).ToArray();
 				Assert.Equal(2, dummies.Length);
 				Assert.All(dummies, d => Assert.Same(AvatarColor.PracticeDummy, d.AvatarColor));
@@ -76,7 +76,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner())
 			{
-				ToPractice(game);
+				game.ToPracticeCube();
 				Avatar me = AvatarOf(1), dummy = Globals.Session.Avatars.First(a => a != null && a.IsPracticeDummy);
 				me.NotifyHit(1000);
 				dummy.NotifyHit(1000);
@@ -263,18 +263,6 @@ namespace Boost.Tests
 				Assert.Equal(difficulty, Globals.Session.LevelInfo.Difficulty.ToString());
 				Assert.Equal(players > 1, Globals.Session.LevelInfo.IsMultiplayer);
 			}
-		}
-
-		static void ToPractice(GameRunner game)
-		{
-			game.ToMainMenu();
-			game.Press(1, "DPadDown");
-			game.Press(1, "A");
-			game.UntilState<StatePracticeInstructions>();
-			game.UntilMenu();
-			game.Press(1, "A");
-			game.UntilState<StatePracticeCube>();
-			game.Frame();
 		}
 
 		static void ToLobby(GameRunner game)

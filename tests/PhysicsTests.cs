@@ -178,19 +178,7 @@ namespace Boost.Tests
 		static GameRunner PracticeCube(LevelInfo level = null)
 		{
 			var game = new GameRunner();
-			game.ToMainMenu();
-			if (level == null)
-			{
-				game.Press(1, "DPadDown");
-				game.Press(1, "A");
-				game.UntilState<StatePracticeInstructions>();
-				game.UntilMenu();
-				game.Press(1, "A");
-			}
-			else
-				game.Game.SetState(new StateLoadLevel(level));
-			game.UntilState<StatePracticeCube>();
-			game.Frame();
+			game.ToPracticeCube(level);
 			return game;
 		}
 
