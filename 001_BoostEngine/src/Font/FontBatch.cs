@@ -9,7 +9,7 @@ namespace Boost.Engine.Font
 {
 	public class FontBatch : IDisposable
 	{
-		private GraphicsDevice g;
+		private GraphicsDevice graphicsDevice;
 		private FontEffect content;
 		private TexFont font;
 
@@ -33,7 +33,7 @@ namespace Boost.Engine.Font
 
 		public FontBatch(GraphicsDevice graphics, FontEffect c, TexFont tf)
 		{
-			g = graphics;
+			graphicsDevice = graphics;
 			content = c;
 			font = tf;
 			vertices = new FontVertex[32];
@@ -83,13 +83,13 @@ namespace Boost.Engine.Font
 		{
 			if (vertex > 0 && index > 0)
 			{
-				content.Viewport.SetValue(new Vector2(g.Viewport.Width, g.Viewport.Height));
+				content.Viewport.SetValue(new Vector2(graphicsDevice.Viewport.Width, graphicsDevice.Viewport.Height));
 				content.CellSize.SetValue(font.GetCellSize());
 				content.Texture.SetValue(font.GetTexture());
 				content.Alpha.SetValue(alpha);
 
 				content.Effect.CurrentTechnique.Passes[0].Apply();
-				g.DrawUserIndexedPrimitives<FontVertex>(PrimitiveType.TriangleList, vertices, 0, vertex, indices, 0, index / 3, content.Vdecl);
+				graphicsDevice.DrawUserIndexedPrimitives<FontVertex>(PrimitiveType.TriangleList, vertices, 0, vertex, indices, 0, index / 3, content.Vdecl);
 			}
 		}
 

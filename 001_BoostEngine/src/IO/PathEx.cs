@@ -53,20 +53,20 @@ namespace Boost.Engine.IO
             }
 
             string suffix = targetPath.Substring( index ) ;
-            StringBuilder sb2 = new StringBuilder() ;
+            StringBuilder relativePath = new StringBuilder() ;
 
             // Adds one ".." for each base segment left over. For example, base C:\a\b\f.txt and
             // target C:\a\c\g.txt give ..\c\g.txt.
             while ( index < basePath.Length )
             {
-                sb2.Append( ".." ) ;
-                sb2.Append( Path.DirectorySeparatorChar ) ;
+                relativePath.Append( ".." ) ;
+                relativePath.Append( Path.DirectorySeparatorChar ) ;
                 index = basePath.IndexOfAny( DirectorySeparatorChars , index ) + 1 ;
             }
 
-            sb2.Append( suffix ) ;
+            relativePath.Append( suffix ) ;
 
-            return sb2.ToString() ;
+            return relativePath.ToString() ;
         }
     }
 }

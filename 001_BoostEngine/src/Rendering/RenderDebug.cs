@@ -222,14 +222,14 @@ namespace Boost.Engine.Rendering
 					var hw = graphics.PresentationParameters.BackBufferWidth * 0.5f;
 					var hh = graphics.PresentationParameters.BackBufferHeight * 0.5f;
 
-					var viewMatrix = camera.ViewMatrix * camera.ProjectionMatrix;
+					var worldToScreen = camera.ViewMatrix * camera.ProjectionMatrix;
 					// Maps clip space to back-buffer pixels: x from -1..1 goes to 0..width, and y
 					// is flipped so +1 lands at the top.
-					viewMatrix *= new Matrix(hw, 0, 0, 0, 0, -hh, 0, 0, 0, 0, 1, 0, hw, hh, 0, 1);
+					worldToScreen *= new Matrix(hw, 0, 0, 0, 0, -hh, 0, 0, 0, 0, 1, 0, hw, hh, 0, 1);
 
 					spriteBatch.Begin();
-					var p2 = Vector2.Transform(Position, viewMatrix);
-					spriteBatch.DrawString(content.Font, String, p2, Color);
+					var screenPosition = Vector2.Transform(Position, worldToScreen);
+					spriteBatch.DrawString(content.Font, String, screenPosition, Color);
 					spriteBatch.End();
 				}
 
