@@ -147,8 +147,7 @@ namespace Boost.Engine.Loading
                 filename = filename.Substring( 1 ) ;
             }
 
-            filename = Path.Combine( "Content" , filename ) ;
-            return filename ;
+            return Path.Combine( "Content" , filename ) ;
         }
 
         protected internal Stream OpenFile ( string filename )

@@ -43,7 +43,7 @@ namespace Boost.Engine.Xml
 		{
 			if (disposing)
 			{
-				((IDisposable)xml).Dispose();
+				xml.Dispose();
 				xml = null;
 			}
 		}
