@@ -3,14 +3,14 @@ using Boost.Engine.Loading;
 namespace Boost.Engine.Loading
 {
     /// <summary>
-    /// Loads content from disk. Used by <see cref="GameResource"/>'s <see cref="LookupContent"/>
-    /// and <see cref="ThreadedLookupContent"/> methods.
+    /// Loads content from disk. Run on the loading thread by <see cref="ContentBatch"/>'s Load
+    /// methods.
     /// </summary>
     public delegate void LoadContent();
 
     /// <summary>
-    /// Loads content from disk. Used by <see cref="GameResource"/>'s <see cref="LookupContent"/>
-    /// and <see cref="ThreadedLookupContent"/> methods.
+    /// Called on the loading thread by <see cref="ContentBatch"/>'s Load methods once loading has
+    /// finished or failed.
     /// </summary>
     /// <param name="content">The <see cref="ContentBatch"/> to load resources with.</param>
     public delegate void LoadContentCallback(ContentBatch content);
