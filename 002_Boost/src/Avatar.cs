@@ -687,7 +687,7 @@ namespace Boost
             fd.density = Density;
             fd.restitution = Restitution;
             fd.userData = this;
-            fd.filterCategory = 1;
+            fd.filterCategory = CollisionFilter.Player;
             body.CreateFixture(fd);
 
             // The shape is read back from the fixture because the body holds its own copy. Radius

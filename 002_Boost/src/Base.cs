@@ -109,6 +109,6 @@ namespace Boost
         /// Fixtures of static bases take category 2, which Figure uses to choose a loop shape
         /// instead of polygons.
         /// </summary>
-        public virtual int GetCategory() { return 2; } // static
+        public virtual int GetCategory() { return CollisionFilter.LevelStatic; }
     }
 }

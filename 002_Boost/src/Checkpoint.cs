@@ -67,7 +67,7 @@ namespace Boost
             fd.shape = s;
             fd.isSensor = true;
             fd.userData = this;
-            fd.filterCategory = 3;
+            fd.filterCategory = CollisionFilter.LevelSensor;
             LevelBase = b;
 
             b.Body.CreateFixture(fd);

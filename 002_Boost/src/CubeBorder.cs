@@ -46,7 +46,7 @@ namespace Boost
             fd.shape = loopShape;
             fd.restitution = Restitution;
             fd.userData = this;
-            fd.filterCategory = 6;
+            fd.filterCategory = CollisionFilter.ScreenBorder;
             body.CreateFixture(fd);
         }
 

@@ -98,7 +98,7 @@ namespace Boost
             laneFix.shape = lane;
             laneFix.isSensor = true;
             laneFix.userData = this;
-            laneFix.filterCategory = 3;
+            laneFix.filterCategory = CollisionFilter.LevelSensor;
 
             b.Body.CreateFixture(laneFix);
         }

@@ -35,9 +35,9 @@ namespace Boost
 
 			GetFixtureDef(ref fd);
 
-			// Category 2 (static) bodies get a single loop shape. Other bodies are decomposed into
+			// LevelStatic bodies get a single loop shape. Other bodies are decomposed into
 			// convex polygons of at most 8 vertices, which Box2D requires for polygons.
-			if (fd.filterCategory != 2)
+			if (fd.filterCategory != CollisionFilter.LevelStatic)
 			{
 				// Triangulate and build each polygon
 				// build polygon from vertices

@@ -89,7 +89,7 @@ namespace Boost
 			fd.shape = es;
 			fd.isSensor = true;
 			fd.userData = this;
-			fd.filterCategory = 3; // sensor
+			fd.filterCategory = CollisionFilter.LevelSensor;
 
 			b.Body.CreateFixture(fd);
 

@@ -28,8 +28,8 @@ namespace Boost
 
 			FixtureDef fd = new FixtureDef();
 			fd.shape = c;
-			// Category 0 marks the marker circle on the anchor.
-			fd.filterCategory = 0;
+			// CollisionFilter.None marks the marker circle on the anchor.
+			fd.filterCategory = CollisionFilter.None;
 
 			anchor.CreateFixture(fd);
 
@@ -55,7 +55,7 @@ namespace Boost
 
 		public override int GetCategory()
 		{
-			return 5; // hinge
+			return CollisionFilter.LevelDynamic;
 		}
 
 		public override void Reset()

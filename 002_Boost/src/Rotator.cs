@@ -53,7 +53,7 @@ namespace Boost
 		}
 		public override int GetCategory()
 		{
-			return 4;
+			return CollisionFilter.LevelKinematic;
 		}
 
 		public static void ReadXml(XmlReader r, Level l, int b)

@@ -43,7 +43,7 @@ namespace Boost
             fdef.restitution = Restitution;
             // userData lets contact handlers recognise this fixture as the screen border.
             fdef.userData = this;
-            fdef.filterCategory = 6;
+            fdef.filterCategory = CollisionFilter.ScreenBorder;
             this.body.CreateFixture(fdef);
             // Keeps the shape as the body holds it, so UpdateLoop can resize the live fixture.
             this.loop = (LoopShape)this.body.GetFixtureList().GetShape();

@@ -199,7 +199,7 @@ namespace Boost
 
         public override int GetCategory()
         {
-            return 4;
+            return CollisionFilter.LevelKinematic;
         }
     }
 }

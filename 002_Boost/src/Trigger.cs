@@ -20,7 +20,7 @@ namespace Boost
 		{
 			fd.isSensor = true;
 			fd.userData = this;
-			fd.filterCategory = 3; // sensor
+			fd.filterCategory = CollisionFilter.LevelSensor;
 		}
 
 		public override bool Update(double time)
