@@ -174,8 +174,8 @@ namespace Boost
             // times scale. A 64 x 32 texture at scale 2 spans 6 x 3.
             Sprites.Add(new Sprite(b, layer, path, SpriteType.Stretch,
                 new RectangleF(position.X, position.Y,
-                               position.X + t.GetTexture2D().Width * 0.046875f * scale,
-                               position.Y + t.GetTexture2D().Height * 0.046875f * scale)));
+                               position.X + t.GetTexture2D().Width * Camera.MetersPerPixel * scale,
+                               position.Y + t.GetTexture2D().Height * Camera.MetersPerPixel * scale)));
         }
 
         public void Build(Level l, GraphicsDevice g)
@@ -720,8 +720,8 @@ namespace Boost
             drawCall.MinVertexIndex = vertices.Count;
             drawCall.StartIndex = indices.Count;
 
-            float backgroundWidth = t2d.Width * 0.046875f;
-            float backgroundHeight = t2d.Height * 0.046875f;
+            float backgroundWidth = t2d.Width * Camera.MetersPerPixel;
+            float backgroundHeight = t2d.Height * Camera.MetersPerPixel;
 
             foreach (Sprite background in backgrounds)
             {
@@ -817,7 +817,7 @@ namespace Boost
             Texture2D t2d = t.GetTexture2D();
             // The repeat length of the edging along an edge comes from the texture width, at the
             // same scale used for sprite sizes.
-            float height = t2d.Width * 0.046875f;
+            float height = t2d.Width * Camera.MetersPerPixel;
 
             List<EdgeFragment> edges = new List<EdgeFragment>();
             foreach (Polygon p in polygons)
@@ -968,7 +968,7 @@ namespace Boost
 
             // This is half the strip thickness. Each edge quad extends this far to both sides of
             // the outline, with 64 texture pixels giving 1.5 either way.
-            float width = t.GetTexture2D().Height * 0.046875f * 0.5f;
+            float width = t.GetTexture2D().Height * Camera.MetersPerPixel * 0.5f;
 
             foreach (EdgeFragment edge in edges)
             {
@@ -1051,7 +1051,7 @@ namespace Boost
 
             // This must use the same half-thickness as the edge quads, or the bounds would not
             // contain the strips.
-            float width = t.GetTexture2D().Height * 0.046875f * 0.5f;
+            float width = t.GetTexture2D().Height * Camera.MetersPerPixel * 0.5f;
 
             foreach (EdgeFragment e in edges)
             {

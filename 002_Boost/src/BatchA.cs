@@ -107,7 +107,7 @@ namespace Boost
 			Offset = InterfaceEffect.Parameters["Offset"];
 
             InterfaceEffect.Parameters["Overlay"].SetValue(Overlay);
-			InterfaceEffect.Parameters["Viewport"].SetValue(new Vector2(1280, 720));
+			InterfaceEffect.Parameters["Viewport"].SetValue(new Vector2(GlobalConstants.TargetWidth, GlobalConstants.TargetHeight));
 			InterfaceEffect.Parameters["BackgroundSize"].SetValue(new Vector2(Background.Width, Background.Height));
 
             InterfaceEffect.Parameters["FringeSize"].SetValue(new Vector2(95f, 160f));

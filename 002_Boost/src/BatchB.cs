@@ -141,7 +141,7 @@ namespace Boost
             SetVertices(vdata, 11 * 6, 630f, 185, Controls.Width, Controls.Height);
             // Quad 12 covers the whole 1280x720 screen; the credits screen draws it at vertex
             // offset 12 * 6 as a full-screen tint.
-            SetVertices(vdata, 12 * 6, 0, 0, 1280f, 720f);
+            SetVertices(vdata, 12 * 6, 0, 0, GlobalConstants.TargetWidth, GlobalConstants.TargetHeight);
 
             Vb.SetData(vdata);
         }

@@ -57,7 +57,7 @@ namespace Boost
             LevelEffect.Parameters["Overlay"].SetValue(batchA.Overlay);
             // The viewport and the render target below both assume a fixed 1280x720 surface.
             // Changing one without the other misaligns screen-space effects.
-            LevelEffect.Parameters["Viewport"].SetValue(new Vector2(1280, 720));
+            LevelEffect.Parameters["Viewport"].SetValue(new Vector2(GlobalConstants.TargetWidth, GlobalConstants.TargetHeight));
             LevelEffect.Parameters["FringeSize"].SetValue(new Vector2(95, 160));
 
             ArtworkPreload.AddLevel("/level/singleplayer.level");
@@ -71,7 +71,7 @@ namespace Boost
 
             // Sized to match the Viewport parameter. It is the only object here that is disposed
             // directly; the other fields are only cleared.
-            RenderTarget = new RenderTarget2D(GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.Depth24); //PC1280x720
+            RenderTarget = new RenderTarget2D(GraphicsDevice, GlobalConstants.TargetWidth, GlobalConstants.TargetHeight, false, SurfaceFormat.Color, DepthFormat.Depth24); //PC1280x720
         }
 
         protected override void DoUnloadContent()

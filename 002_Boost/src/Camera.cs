@@ -30,8 +30,8 @@ namespace Boost
         /// <summary>
         /// 1280 pixels span 60 meters, about 21.33 pixels per meter.
         /// </summary>
-        public const float PixelsPerMeter = 1280f / 60f;
-        public const float MetersPerPixel = 60f / 1280f;
+        public const float PixelsPerMeter = GlobalConstants.TargetWidth / WidthInMeters;
+        public const float MetersPerPixel = WidthInMeters / GlobalConstants.TargetWidth;
 
 
         public static Camera MakeCamera(Vector2 position, float zoom)

@@ -30,10 +30,10 @@ namespace Boost
             // 1280x720 screen: x 0 gives -30, x 1280 gives 30, y 0 gives 16.875, y 720 gives
             // -16.875.
             loopShape._vertices = new Vector2[4] {
-                new Vector2(-30 + border.Left * 0.046875f, 16.875f - border.Top * 0.046875f),
-                new Vector2(-30 + border.Left * 0.046875f, 16.875f - border.Bottom * 0.046875f),
-                new Vector2(-30 + border.Right * 0.046875f, 16.875f - border.Bottom * 0.046875f),
-                new Vector2(-30 + border.Right * 0.046875f, 16.875f - border.Top * 0.046875f) };
+                new Vector2(-Camera.HalfWidthInMeters + border.Left * Camera.MetersPerPixel, Camera.HalfHeightInMeters - border.Top * Camera.MetersPerPixel),
+                new Vector2(-Camera.HalfWidthInMeters + border.Left * Camera.MetersPerPixel, Camera.HalfHeightInMeters - border.Bottom * Camera.MetersPerPixel),
+                new Vector2(-Camera.HalfWidthInMeters + border.Right * Camera.MetersPerPixel, Camera.HalfHeightInMeters - border.Bottom * Camera.MetersPerPixel),
+                new Vector2(-Camera.HalfWidthInMeters + border.Right * Camera.MetersPerPixel, Camera.HalfHeightInMeters - border.Top * Camera.MetersPerPixel) };
             loopShape._count = 4;
             BodyDef bd = new BodyDef();
             bd.type = BodyType.Kinematic;

@@ -67,7 +67,7 @@ namespace Boost
             Vector2 dist = position - cp;
             // Converts world offset to screen pixels for the current zoom; 640/500 is the anchor
             // at 1280-wide screen centre.
-            dist *= 21.333334f / cz;
+            dist *= Camera.PixelsPerMeter / cz;
 
             DrawString(FontSize.Font30, Anchor.Middle, true, Color.White * a, 640f + dist.X, 500f - dist.Y, cds);
         }

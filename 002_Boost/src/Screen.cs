@@ -399,8 +399,8 @@ namespace Boost
             Vector2 O = new Vector2(x, y);
             // 0.046875 (3/64) converts texture pixels to world units. For example, a 128 px
             // texture becomes 6 world units.
-            Vector2 I = Rotate(new Vector2(texture.Width * 0.046875f, 0), rotation);
-            Vector2 J = Rotate(new Vector2(0, texture.Height * 0.046875f), rotation);
+            Vector2 I = Rotate(new Vector2(texture.Width * Camera.MetersPerPixel, 0), rotation);
+            Vector2 J = Rotate(new Vector2(0, texture.Height * Camera.MetersPerPixel), rotation);
 
             // Setup shader parameters.
             batchC.Texture.SetValue(texture);

@@ -22,10 +22,10 @@ namespace Boost
             // frames exactly one screen at zoom 1.
             var shape = new LoopShape();
             shape._vertices = new Vector2[] {
-                new Vector2(-30, 16.875f),
-                new Vector2(-30,-16.875f),
-                new Vector2( 30,-16.875f),
-                new Vector2( 30, 16.875f)
+                new Vector2(-Camera.HalfWidthInMeters, Camera.HalfHeightInMeters),
+                new Vector2(-Camera.HalfWidthInMeters,-Camera.HalfHeightInMeters),
+                new Vector2( Camera.HalfWidthInMeters,-Camera.HalfHeightInMeters),
+                new Vector2( Camera.HalfWidthInMeters, Camera.HalfHeightInMeters)
                 };
             shape._count = 4;
 
@@ -203,16 +203,16 @@ namespace Boost
             // Half-size of the zoomed loop; the safe rectangle's pixel edges are scaled into world
             // units from the loop's top-left corner. At zoom 1 with Left 128: -30 + 128 * 0.046875
             // = -24.
-            var coef = 30 * this.zoom;
-            var elev = 16.875f * this.zoom;
+            var halfWidth = Camera.HalfWidthInMeters * this.zoom;
+            var halfHeight = Camera.HalfHeightInMeters * this.zoom;
 
             var aabb = new AABB();
             // World Y points up while screen Y points down, so the pixel Bottom gives the lower
             // bound and the pixel Top the upper bound.
             aabb.lowerBound = this.body.GetWorldCenter() +
-                new Vector2(-coef + this.border.Left * 0.046875f * zoom, elev - this.border.Bottom * 0.046875f * zoom);
+                new Vector2(-halfWidth + this.border.Left * Camera.MetersPerPixel * zoom, halfHeight - this.border.Bottom * Camera.MetersPerPixel * zoom);
             aabb.upperBound = this.body.GetWorldCenter() +
-                new Vector2(-coef + this.border.Right * 0.046875f * zoom, elev - this.border.Top * 0.046875f * zoom);
+                new Vector2(-halfWidth + this.border.Right * Camera.MetersPerPixel * zoom, halfHeight - this.border.Top * Camera.MetersPerPixel * zoom);
 
             var dps = DamagePerSecond;
 
@@ -326,13 +326,13 @@ namespace Boost
         {
             // Draws the same safe rectangle the damage test uses, but without zoom, so it matches
             // only at zoom 1.
-            var topLeft = this.Position + new Vector2(-30, 16.875f);
+            var topLeft = this.Position + new Vector2(-Camera.HalfWidthInMeters, Camera.HalfHeightInMeters);
             var tl = new Vector2(
-               topLeft.X  + this.border.Left * 0.046875f,
-               topLeft.Y  - this.border.Top * 0.046875f);
+               topLeft.X  + this.border.Left * Camera.MetersPerPixel,
+               topLeft.Y  - this.border.Top * Camera.MetersPerPixel);
             var br = new Vector2(
-                topLeft.X + this.border.Right * 0.046875f,
-                topLeft.Y - this.border.Bottom * 0.046875f);
+                topLeft.X + this.border.Right * Camera.MetersPerPixel,
+                topLeft.Y - this.border.Bottom * Camera.MetersPerPixel);
 
             d.MoveTo(tl);
             d.LineTo(br.X, tl.Y, Color);
@@ -347,13 +347,13 @@ namespace Boost
         /// </summary>
         private void UpdateLoop()
         {
-            var coef = 30 * this.zoom;
-            var elev = 16.875f * this.zoom;
+            var halfWidth = Camera.HalfWidthInMeters * this.zoom;
+            var halfHeight = Camera.HalfHeightInMeters * this.zoom;
 
-            this.loop._vertices[0] = new Vector2(-coef, elev);
-            this.loop._vertices[1] = new Vector2(-coef, -elev);
-            this.loop._vertices[2] = new Vector2(coef, -elev);
-            this.loop._vertices[3] = new Vector2(coef, elev);
+            this.loop._vertices[0] = new Vector2(-halfWidth, halfHeight);
+            this.loop._vertices[1] = new Vector2(-halfWidth, -halfHeight);
+            this.loop._vertices[2] = new Vector2(halfWidth, -halfHeight);
+            this.loop._vertices[3] = new Vector2(halfWidth, halfHeight);
         }
     }
 }

@@ -437,7 +437,7 @@ namespace Boost
 
             // Example: 3 cards 110 high plus a join slot give height 4*(110-10)=400 and offset
             // (720-400)/2=160.
-            float offset = (720f - height) * 0.5f;
+            float offset = (GlobalConstants.TargetHeight - height) * 0.5f;
             for (int i = 0; i < lobby.Players.Length; ++i)
             {
                 idealY[i] += offset;
@@ -598,7 +598,7 @@ namespace Boost
                             lobby.Players[k].AvatarColor = nac;
                             // Maps the card's layout position, in 1280x720 screen units, into the
                             // camera's clip rectangle to burst particles beside it.
-                            RenderParticleTrigger.Render(camera, nac.ParticleDeath, new Vector2(camera.ClipRectangle.Left + camera.ClipRectangle.Width * 278f / 1280f, camera.ClipRectangle.Bottom - camera.ClipRectangle.Height * (lobby.Players[k].Y + 68f) / 720f));
+                            RenderParticleTrigger.Render(camera, nac.ParticleDeath, new Vector2(camera.ClipRectangle.Left + camera.ClipRectangle.Width * 278f / GlobalConstants.TargetWidth, camera.ClipRectangle.Bottom - camera.ClipRectangle.Height * (lobby.Players[k].Y + 68f) / GlobalConstants.TargetHeight));
                             RenderParticleTrigger.Render(camera, nac.ParticleDeath, new Vector2(0f, 0f));
                         }
                     }

@@ -33,8 +33,8 @@ namespace Boost
                 this.practiceDummies = new Avatar[2];
                 // Pixel positions turned into world units at 0.046875 units per pixel; for example
                 // -375 px gives about -17.6.
-                this.practiceDummies[0] = Globals.Session.AddAvatar(AvatarColor.PracticeDummy, new Vector2(-375, 100) * 0.046875f);
-                this.practiceDummies[1] = Globals.Session.AddAvatar(AvatarColor.PracticeDummy, new Vector2(-175, 100) * 0.046875f);
+                this.practiceDummies[0] = Globals.Session.AddAvatar(AvatarColor.PracticeDummy, new Vector2(-375, 100) * Camera.MetersPerPixel);
+                this.practiceDummies[1] = Globals.Session.AddAvatar(AvatarColor.PracticeDummy, new Vector2(-175, 100) * Camera.MetersPerPixel);
                 this.practiceDummies[0].IsPracticeDummy = true;
                 this.practiceDummies[1].IsPracticeDummy = true;
                 this.practiceDummies[0].StartStationKeeping();
