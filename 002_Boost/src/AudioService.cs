@@ -352,7 +352,7 @@ namespace Boost
             this.positionalCues = new List<PositionalCue>();
 
             // Six slots; an avatar index outside 0 to 5 throws on the audio thread.
-            this.avatarCues = new AvatarCues[6];
+            this.avatarCues = new AvatarCues[Globals.AvatarCount];
             for (int i = 0; i < this.avatarCues.Length; ++i)
                 this.avatarCues[i] = new AvatarCues();
 

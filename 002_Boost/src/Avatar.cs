@@ -221,12 +221,12 @@ namespace Boost
 
         public bool IsInvert
         {
-            get { return weaponEffects[5] > 0; }
+            get { return weaponEffects[Weapon.Invert] > 0; }
         }
 
         public bool IsBubble
         {
-            get { return weaponEffects[0] > 0; }
+            get { return weaponEffects[Weapon.Bubble] > 0; }
         }
 
         public float BubbleVisible
@@ -241,7 +241,7 @@ namespace Boost
 
         public Vector2 MagnetOrientation
         {
-            get { return ((WeaponMagnet)Weapon.Weapons[2]).GetOrientation(this); }
+            get { return ((WeaponMagnet)Weapon.Weapons[Weapon.Magnet]).GetOrientation(this); }
         }
 
         public float WeightVisible
@@ -263,7 +263,7 @@ namespace Boost
             boostPullbackDirection = Vector2.Zero;
             weaponEffects = new float[Weapon.Weapons.Length];
             checkpoints = new CheckpointAward[Globals.Level.Checkpoints.Count];
-            attacksUsedOnOpponent = new Set32[6];
+            attacksUsedOnOpponent = new Set32[Globals.AvatarCount];
         }
 
         public void SwapStuff(Avatar swap)
@@ -447,8 +447,8 @@ namespace Boost
                     healthVisible = Math.Max(healthVisible - (float)time * HealthVisibleDownRate, healthVisibleTarget);
             }
 
-            bool isWeight = weaponEffects[1] > 0;
-            bool isMagnet = weaponEffects[2] > 0;
+            bool isWeight = weaponEffects[Weapon.Weight] > 0;
+            bool isMagnet = weaponEffects[Weapon.Magnet] > 0;
             if (IsBubble)
                 bubbleVisible = Math.Min(bubbleVisible + (float)time * WeaponRate, 1);
             else
@@ -466,7 +466,7 @@ namespace Boost
             // effect that expires therefore stops contributing on the next update.
             feedbackContinuous = false;
             Vector2 extraForce = Vector2.Zero;
-            float targetRadius = 1;
+            float targetRadius = Radius;
             invertControls = false;
             // All active effects stack. Forces add up, control inversion is an OR of every effect,
             // and radius changes add onto the base radius of 1.
@@ -633,12 +633,12 @@ namespace Boost
                 // Cycles through six slots with wrap-around. Adding 6 keeps the value non-negative
                 // before the modulo. Empty or inactive slots are skipped later by
                 // EnsureValidTarget.
-                target = (target + 6 - 1) % 6;
+                target = (target + Globals.AvatarCount - 1) % Globals.AvatarCount;
             }
             if (controller.WasPressed(Buttons.RightShoulder) || controller.WasPressed(Buttons.B))
             {
                 Globals.AudioService.PlayAvatarSound(Index, "Target_Select");
-                target = (target + 1) % 6;
+                target = (target + 1) % Globals.AvatarCount;
             }
 
             // Attack

@@ -133,7 +133,7 @@ namespace Boost
             Globals.Level.BuildPhysics(physics);
 
             // Six avatar slots; an avatar's index is its slot.
-            avatars = new Avatar[6];
+            avatars = new Avatar[Globals.AvatarCount];
 
             screenBorder = new ScreenBorder(physics, Globals.Level);
 

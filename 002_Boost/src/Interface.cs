@@ -287,13 +287,13 @@ namespace Boost
         {
 			flicker.Update(time);
 			
-			// Velocity eases toward the target at 48 units per second squared, the
-			// BackgroundAcceleration value written inline. At the 72..96 speeds that
-			// StartBackground picks, reaching full speed takes 1.5 to 2 seconds.
+			// Velocity eases toward the target at BackgroundAcceleration (48 units per second
+			// squared). At the 72..96 speeds that StartBackground picks, reaching full speed takes
+			// 1.5 to 2 seconds.
 			if (bgTargetVelocity < bgVelocity)
-				bgVelocity = Math.Max(bgVelocity - (float)time * 48f, bgTargetVelocity);
+				bgVelocity = Math.Max(bgVelocity - (float)time * BackgroundAcceleration, bgTargetVelocity);
 			else
-				bgVelocity = Math.Min(bgVelocity + (float)time * 48f, bgTargetVelocity);
+				bgVelocity = Math.Min(bgVelocity + (float)time * BackgroundAcceleration, bgTargetVelocity);
 
 			if (bgVelocity > 0)
 			{

@@ -30,9 +30,9 @@ namespace Boost
 
         public InterfaceService()
         {
-            fs = new FontBatch[4];
+            fs = new FontBatch[(int)FontSize.Count];
             // Four highlight slots so any size can index it; slots 0 and 3 stay null.
-            fh = new FontBatch[4];
+            fh = new FontBatch[(int)FontSize.Count];
         }
 
 

@@ -37,7 +37,7 @@ namespace Boost
 		private ParticleService()
 		{
 			// create effects array
-			effects = new ParticleEffect[10];
+			effects = new ParticleEffect[(int)ParticleType.Count];
 		}
 
 		/// <summary>

@@ -104,7 +104,7 @@ namespace Boost {
         public RenderGameplay() {
             // Fixed at six avatar slots. AddAvatar indices and every TargeterTarget must fall in
             // 0..5.
-            avatars = new AvatarData[6];
+            avatars = new AvatarData[Globals.AvatarCount];
             visibleGates = new List<int>();
         }
 
@@ -1090,7 +1090,7 @@ namespace Boost {
             // The list of visible gates is rebuilt every frame so that both pole passes and the
             // icon pass work on the same set of gates.
             visibleGates.Clear();
-            clipRect.Inflate(3.5f, 3.5f);
+            clipRect.Inflate(Gate.ClipRadius, Gate.ClipRadius);
             for (int k = 0; k < level.Gates.Count; ++k) {
                 if (clipRect.Contains(level.Gates[k].Position)) {
                     visibleGates.Add(k);

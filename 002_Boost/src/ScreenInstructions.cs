@@ -49,7 +49,7 @@ namespace Boost
             {
                 if (this.pane != selection)
                 {
-                    this.paneAlpha = Math.Max(0, this.paneAlpha - (float)time * (1 / 0.7f));
+                    this.paneAlpha = Math.Max(0, this.paneAlpha - (float)time * Interface.FadeRate);
                     if (this.paneAlpha <= 0)
                     {
                         this.pane = selection;
@@ -57,7 +57,7 @@ namespace Boost
                 }
                 else
                 {
-                    this.paneAlpha = Math.Min(1, this.paneAlpha + (float)time * (1 / 0.7f));
+                    this.paneAlpha = Math.Min(1, this.paneAlpha + (float)time * Interface.FadeRate);
                 }
             }
         }
@@ -123,12 +123,12 @@ namespace Boost
 
                     if (this.batchC != null && this.batchC.IsLoaded)
                     {
-                        DrawQuad(weaponX, weaponY + weaponStrideY * 0, 0.8f, 0.8f, this.batchC.WeaponIcon[(int)Weapon.Bubble], RenderGameplay.GateIconColor * paneAlpha);
-                        DrawQuad(weaponX, weaponY + weaponStrideY * 1, 0.8f, 0.8f, this.batchC.WeaponIcon[(int)Weapon.Weight], RenderGameplay.GateIconColor * paneAlpha);
-                        DrawQuad(weaponX, weaponY + weaponStrideY * 2, 0.8f, 0.8f, this.batchC.WeaponIcon[(int)Weapon.Magnet], RenderGameplay.GateIconColor * paneAlpha);
-                        DrawQuad(weaponX - 10, weaponY + weaponStrideY * 3 - 10, 0.8f, 0.8f, this.batchC.WeaponIcon[(int)Weapon.Swap], RenderGameplay.GateIconColor * paneAlpha);
-                        DrawQuad(weaponX, weaponY + weaponStrideY * 4, 0.8f, 0.8f, this.batchC.WeaponIcon[(int)Weapon.Enlarge], RenderGameplay.GateIconColor * paneAlpha);
-                        DrawQuad(weaponX - 10, weaponY + weaponStrideY * 5, 0.8f, 0.8f, this.batchC.WeaponIcon[(int)Weapon.Invert], RenderGameplay.GateIconColor * paneAlpha);
+                        DrawQuad(weaponX, weaponY + weaponStrideY * 0, 0.8f, 0.8f, this.batchC.WeaponIcon[Weapon.Bubble], RenderGameplay.GateIconColor * paneAlpha);
+                        DrawQuad(weaponX, weaponY + weaponStrideY * 1, 0.8f, 0.8f, this.batchC.WeaponIcon[Weapon.Weight], RenderGameplay.GateIconColor * paneAlpha);
+                        DrawQuad(weaponX, weaponY + weaponStrideY * 2, 0.8f, 0.8f, this.batchC.WeaponIcon[Weapon.Magnet], RenderGameplay.GateIconColor * paneAlpha);
+                        DrawQuad(weaponX - 10, weaponY + weaponStrideY * 3 - 10, 0.8f, 0.8f, this.batchC.WeaponIcon[Weapon.Swap], RenderGameplay.GateIconColor * paneAlpha);
+                        DrawQuad(weaponX, weaponY + weaponStrideY * 4, 0.8f, 0.8f, this.batchC.WeaponIcon[Weapon.Enlarge], RenderGameplay.GateIconColor * paneAlpha);
+                        DrawQuad(weaponX - 10, weaponY + weaponStrideY * 5, 0.8f, 0.8f, this.batchC.WeaponIcon[Weapon.Invert], RenderGameplay.GateIconColor * paneAlpha);
                     }
 
                     DrawString(FontSize.Font30, Anchor.Left, weaponNameX, weaponNameY + weaponStrideY * 0, "bubble", paneAlpha);
