@@ -642,8 +642,8 @@ namespace Boost
                 this.emitter.Velocity = Vector3.Zero;
                 // Static effects face the listener, falling back to +Y when both stand at the same
                 // point.
-                Vector3 force = this.listener.Position - this.emitter.Position;
-                this.emitter.Forward = force.LengthSquared() > 0.001f ? Vector3.Normalize(force) : Vector3.UnitY;
+                Vector3 toListener = this.listener.Position - this.emitter.Position;
+                this.emitter.Forward = toListener.LengthSquared() > 0.001f ? Vector3.Normalize(toListener) : Vector3.UnitY;
                 this.emitter.Up = -Vector3.UnitZ;
                 this.emitter.DopplerScale = 1;
                 this.positionalCues[i].Cue.Apply3D(this.listener, this.emitter);

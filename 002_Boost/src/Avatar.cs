@@ -762,8 +762,8 @@ namespace Boost
         {
             Vector2 position = body.GetWorldCenter() - centre;
             // The sum of both radii, using the current, possibly effect-scaled, collision radius.
-            float squared = circle._radius + radius;
-            return position.LengthSquared() <= squared * squared;
+            float radiusSum = circle._radius + radius;
+            return position.LengthSquared() <= radiusSum * radiusSum;
         }
 
         public bool InsideAABB(AABB aabb)

@@ -125,8 +125,8 @@ namespace Boost
             Vector2 direction = Vector2.Normalize(end - start);
             // Spreads respawnCount points evenly around the midpoint, e.g. 3 points give offsets
             // -2.05, 0 and 2.05.
-            float scale = (respawnCount - 1) * -0.5f * AvatarSeparation;
-            return midpoint + direction * (scale + index * AvatarSeparation);
+            float firstOffset = (respawnCount - 1) * -0.5f * AvatarSeparation;
+            return midpoint + direction * (firstOffset + index * AvatarSeparation);
         }
 
         public static void ReadXml(XmlReader r, Level l, int b)

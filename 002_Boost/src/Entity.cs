@@ -89,18 +89,18 @@ namespace Boost
         {
             levelBase = b;
 
-            PolygonShape lane = new PolygonShape();
+            PolygonShape sensor = new PolygonShape();
             // The sensor is smaller than HalfSize, so the avatar must overlap the pickup more
             // deeply to take it.
-            lane.SetAsBox(HalfSensorSize, HalfSensorSize, Position, 0);
+            sensor.SetAsBox(HalfSensorSize, HalfSensorSize, Position, 0);
 
-            FixtureDef laneFix = new FixtureDef();
-            laneFix.shape = lane;
-            laneFix.isSensor = true;
-            laneFix.userData = this;
-            laneFix.filterCategory = CollisionFilter.LevelSensor;
+            FixtureDef sensorFix = new FixtureDef();
+            sensorFix.shape = sensor;
+            sensorFix.isSensor = true;
+            sensorFix.userData = this;
+            sensorFix.filterCategory = CollisionFilter.LevelSensor;
 
-            b.Body.CreateFixture(laneFix);
+            b.Body.CreateFixture(sensorFix);
         }
 
         public override void Reset()

@@ -56,10 +56,8 @@ namespace Boost
 
 		public override void BuildPhysics(Level l, World physics, Base b)
 		{
-			Vector2 width = GetHalfWidth();
-
 			CircleShape s = new CircleShape();
-			s._p = Position + width;
+			s._p = Position + halfWidth;
 			s._radius = PoleRadius;
 
 			FixtureDef fd = new FixtureDef();
@@ -71,7 +69,7 @@ namespace Boost
 			b.Body.CreateFixture(fd);
 
 			s = new CircleShape();
-			s._p = Position - width;
+			s._p = Position - halfWidth;
 			s._radius = PoleRadius;
 
 			fd = new FixtureDef();
@@ -83,7 +81,7 @@ namespace Boost
 			b.Body.CreateFixture(fd);
 
 			EdgeShape es = new EdgeShape();
-			es.Set(Position + width, Position - width);
+			es.Set(Position + halfWidth, Position - halfWidth);
 
 			fd = new FixtureDef();
 			fd.shape = es;

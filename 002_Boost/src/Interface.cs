@@ -149,24 +149,24 @@ namespace Boost
             {
                 // if we're in the active screen, well we can do things like...WAIT MENU INPUT
                 int selected = GetMenuSelected();
-                int num = currentScreen.MenuOptionCount;
-                if (num > 0)
+                int optionCount = currentScreen.MenuOptionCount;
+                if (optionCount > 0)
                 {
 					if (controller.WasPressed(Buttons.DPadDown) ||
 						controller.WasPressed(Buttons.LeftThumbstickDown) ||
 						controller.WasPressed(Buttons.RightThumbstickDown))
                     {
                         selected++;
-                        selected %= num;
+                        selected %= optionCount;
                     }
                     if (controller.WasPressed(Buttons.DPadUp) ||
 						controller.WasPressed(Buttons.LeftThumbstickUp) ||
 						controller.WasPressed(Buttons.RightThumbstickUp))
                     {
-						// Adding num - 1 and taking the modulus steps up with wraparound while
+						// Adding optionCount - 1 and taking the modulus steps up with wraparound while
 						// avoiding a negative remainder. For example, with 3 options, 0 becomes 2.
-						selected += num - 1;
-						selected %= num;
+						selected += optionCount - 1;
+						selected %= optionCount;
                     }
                     if (selected != GetMenuSelected())
                     {

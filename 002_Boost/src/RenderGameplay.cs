@@ -517,7 +517,7 @@ namespace Boost {
             }
             // Weight layers hang below the avatar by 15/32 world units at scale 1, and this offset
             // grows with scale.
-            Vector2 shadowOffset = new Vector2(0.0f, -15.0f / 32.0f);
+            Vector2 weightOffset = new Vector2(0.0f, -15.0f / 32.0f);
             for (int i = 0; i < avatars.Length; ++i) {
                 if (avatars[i].IsPresent && avatars[i].WeightVisible > 0.0f) {
                     batchC.Texture.SetValue(batchC.WeightShadow);
@@ -526,7 +526,7 @@ namespace Boost {
                     int vcount = 0;
                     DrawBox(ref vcount,
                             (avatars[i].Position +
-                            shadowOffset * avatars[i].Scale) +
+                            weightOffset * avatars[i].Scale) +
                                 new Vector2(0.2f, -0.2f),
                             batchC.WeightShadow.Width * avatars[i].Scale,
                             batchC.WeightShadow.Height * avatars[i].Scale,
@@ -592,7 +592,7 @@ namespace Boost {
                         Apply();
                     int vcount = 0;
                     DrawBox(ref vcount,
-                            avatars[i].Position + shadowOffset * avatars[i].Scale,
+                            avatars[i].Position + weightOffset * avatars[i].Scale,
                             batchC.WeightFill.Width * avatars[i].Scale,
                             batchC.WeightFill.Height * avatars[i].Scale,
                              avatarZ - i * RenderGameplay.zBodge,
@@ -613,7 +613,7 @@ namespace Boost {
                         Apply();
                     int vcount = 0;
                     DrawBox(ref vcount,
-                            avatars[i].Position + shadowOffset * avatars[i].Scale,
+                            avatars[i].Position + weightOffset * avatars[i].Scale,
                             batchC.WeightStroke.Width * avatars[i].Scale,
                             batchC.WeightStroke.Height * avatars[i].Scale,
                              avatarZ - i * RenderGameplay.zBodge,

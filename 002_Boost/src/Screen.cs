@@ -33,7 +33,7 @@ namespace Boost
         protected Camera camera;
 
         protected bool isTrialMode;
-        protected InterfaceService s;
+        protected InterfaceService interfaceService;
         protected GraphicsDevice graphics;
         protected BatchA batchA;
         protected BatchB batchB;
@@ -94,7 +94,7 @@ namespace Boost
         {
             // Update resources.
             isTrialMode = itm;
-            s = sv;
+            interfaceService = sv;
             graphics = gd;
             batchA = bA;
             batchB = bB;
@@ -237,7 +237,7 @@ namespace Boost
         #region Other Methods
         protected void DrawString(FontSize size, Anchor anchor, bool hilight, Color color, float x, float y, string text)
         {
-            s.DrawString(size, anchor, hilight, color, x, y, text);
+            interfaceService.DrawString(size, anchor, hilight, color, x, y, text);
         }
         #endregion
         #region Other Methods
@@ -366,9 +366,9 @@ namespace Boost
             // Update parameters.
             alpha *= this.alpha;
             float zFill = 1;
-            // The stroke depth sits just in front of the fill (1 − 3/8192 − 1/4096 = 1 − 5/8192),
+            // The shadow depth sits just in front of the fill (1 − 3/8192 − 1/4096 = 1 − 5/8192),
             // so the shadow does not fight it in depth.
-            float zStroke = zFill - 3f / 8192f - 1f / 4096f;
+            float zShadow = zFill - 3f / 8192f - 1f / 4096f;
 
             // If camera is null, make a default one.
             if (camera == null)
@@ -387,7 +387,7 @@ namespace Boost
             batchC.GameplayEffect.CurrentTechnique = batchC.TechSilhouette;
 
             // Draw the player avatar.
-            DrawAvatarQuad(x + 0.2f, y - 0.2f, zStroke, rotation, batchC.AvatarShadow, RenderGameplay.ShadowColor, alpha);
+            DrawAvatarQuad(x + 0.2f, y - 0.2f, zShadow, rotation, batchC.AvatarShadow, RenderGameplay.ShadowColor, alpha);
             DrawAvatarQuad(x, y, zFill, rotation, batchC.AvatarFill, color.Color, alpha);
             DrawAvatarQuad(x, y, zFill, rotation, batchC.AvatarStroke, color.Color, alpha);
             DrawAvatarQuad(x, y, zFill, rotation, batchC.AvatarBoost, RenderGameplay.BoostColor, alpha);

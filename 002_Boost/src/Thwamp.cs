@@ -167,16 +167,16 @@ namespace Boost
         /// </summary>
         static public void ReadXml(XmlReader r, Level l, int b)
         {
-            Thwamp base1 = new Thwamp();
-            b = l.AddBase(base1);
+            Thwamp thwamp = new Thwamp();
+            b = l.AddBase(thwamp);
 
             // Attributes are read before ReadStartElement, because the reader leaves the start tag
             // once it is read.
-            base1.InitialDelay = r.GetSingleAttribute("initialdelay");
-            base1.StartPause = r.GetSingleAttribute("startpause");
-            base1.TravelTime = r.GetSingleAttribute("traveltime");
-            base1.EndPause = r.GetSingleAttribute("endpause");
-            base1.BackTravelTime = r.GetSingleAttribute("backtraveltime");
+            thwamp.InitialDelay = r.GetSingleAttribute("initialdelay");
+            thwamp.StartPause = r.GetSingleAttribute("startpause");
+            thwamp.TravelTime = r.GetSingleAttribute("traveltime");
+            thwamp.EndPause = r.GetSingleAttribute("endpause");
+            thwamp.BackTravelTime = r.GetSingleAttribute("backtraveltime");
 
             r.ReadStartElement("thwamp");
 
