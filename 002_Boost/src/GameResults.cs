@@ -25,8 +25,7 @@ namespace Boost
         /// </summary>
         public PlayerResult Duplicate()
         {
-            PlayerResult p = (PlayerResult)MemberwiseClone();
-            return p;
+            return (PlayerResult)MemberwiseClone();
         }
     }
 

@@ -756,7 +756,6 @@ namespace Boost {
         /// is the HUD's own plane and not the avatar plane.
         /// </summary>
         void DrawHUD(IServiceProvider services, GraphicsDevice graphics) {
-            float avatarZ = level.Artwork.AvatarDepth;
             batchC.GameplayEffect.CurrentTechnique = batchC.TechColour;
             batchC.Texture.SetValue(batchC.HealthBar);
             batchC.GameplayEffect.CurrentTechnique.Passes[0].Apply();
@@ -1122,8 +1121,7 @@ namespace Boost {
                     // becomes visible. A gate without a weapon shows the generic icon.
                     float size = MathHelper.Lerp(0f, tex.Width * 0.5f * 0.8f,
                                                  gateData.InterpVisible);
-                    Vector2 position = gate.Position;
-                    DrawQuad(ref vcount, position, 0f, size, symbolZ,
+                    DrawQuad(ref vcount, gate.Position, 0f, size, symbolZ,
                              GateIconColor);
                     graphics.DrawUserPrimitives(PrimitiveType.TriangleList,
                                                 vertices, 0, vcount / 3,

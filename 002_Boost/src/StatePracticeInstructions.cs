@@ -27,8 +27,7 @@ namespace Boost
         {
             if (menuItem == (int)InstructionsItems.Demo)
             {
-                State next = new StateLoadLevel(LevelInfo.PracticeCube);
-                Globals.Game.SetState(next);
+                Globals.Game.SetState(new StateLoadLevel(LevelInfo.PracticeCube));
             }
         }
 

@@ -55,8 +55,7 @@ namespace Boost
             delay = InitialDelay;
 
             // Initial position
-            Vector2 position = Route.Segments[0].Start;
-            Body.Position = position;
+            Body.Position = Route.Segments[0].Start;
             Body.SetLinearVelocity(Vector2.Zero);
         }
 
