@@ -69,7 +69,7 @@ namespace Boost
 			// initialize interface
 			Globals.Interface = new Interface();
 
-			// create initial state, which loads the batches
+			// create initial state; the batches are loaded in Update
 			state = new StateBrandMovie();
 		}
 

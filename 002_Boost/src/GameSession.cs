@@ -191,7 +191,7 @@ namespace Boost
 
         public Avatar AddAvatar(AvatarColor color)
         {
-            // Default spawn point sits 7.03125 above the border position in y.
+            // Default spawn point sits 7.03125 below the border position in y.
             return AddAvatar(color, new Vector2(0, -7.03125f));
         }
 

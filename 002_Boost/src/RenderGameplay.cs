@@ -238,7 +238,7 @@ namespace Boost {
         }
 
         /// <summary>
-        /// Angle of the direction vector, plus a quarter turn of pi/4 so that the sprite's own
+        /// Angle of the direction vector, plus an eighth of a turn (pi/4) so that the sprite's own
         /// orientation lines up with the direction. For example, direction (1,0) gives 0.785
         /// radians.
         /// </summary>
@@ -883,7 +883,7 @@ namespace Boost {
         }
 
         /// <summary>
-        /// Places the bar 2 units above the avatar, scaled, and then clamps its centre so the whole
+        /// Places the bar 2 units below the avatar, scaled, and then clamps its centre so the whole
         /// bar stays inside the camera's safe rectangle. Widths are in texture pixels and are
         /// converted with the same 1.5/32 factor as the quads. The X clamps run max then min, so if
         /// the bar is wider than the safe area it ends up against the right edge.

@@ -38,7 +38,7 @@ namespace Boost
                 Globals.MainController = controller;
                 Controller.ResetControllers();
 
-                // We can go back to StateMenuMain with all the controllers now
+                // We can go back to StateMenu with all the controllers now
                 Globals.MainController.Target = Globals.Interface;
 
                 // Now go into the loading screen
