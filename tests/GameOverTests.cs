@@ -68,7 +68,7 @@ namespace Boost.Tests
 				Assert.Equal(GameOverTitle.None, GameRunner.Field<object>(GameRunner.Field<object>(game.State, "screen"), "title"));
 				game.ForgetCues();
 				game.Press(1, "A");
-				Assert.True(game.Heard("Marketplace: the store can't be reached; nothing bought, the game stays in trial mode"));
+				Assert.True(game.Heard(SessionTests.Marketplace));
 				Assert.True(Guide.IsTrialMode);
 				Assert.IsType<StateGameOver>(game.State);
 				Assert.Equal(0, Globals.Interface.GetMenuSelected());
@@ -151,7 +151,7 @@ namespace Boost.Tests
 				State over = game.State;
 				game.ForgetCues();
 				game.Press(1, "A");
-				Assert.False(game.Heard("Marketplace: the store can't be reached; nothing bought, the game stays in trial mode"));
+				Assert.False(game.Heard(SessionTests.Marketplace));
 				game.UntilState<StateGame>(2);
 				game.Frames(2);
 				Assert.DoesNotContain(over, GameRunner.SignInListeners());

@@ -197,16 +197,22 @@ namespace Boost.Tests
 		public static string SaveFolder(string xml = null)
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "boost-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(folder, "OTO Saved Game"));
+			Directory.CreateDirectory(Path.GetDirectoryName(SaveFileIn(folder)));
 			if (xml != null)
-				File.WriteAllText(Path.Combine(folder, "OTO Saved Game", "otodata.xml"), xml);
+				File.WriteAllText(SaveFileIn(folder), xml);
 			return folder;
+		}
+
+		/// <summary>The save file in a storage folder.</summary>
+		public static string SaveFileIn(string folder)
+		{
+			return Path.Combine(folder, "OTO Saved Game", "otodata.xml");
 		}
 
 		/// <summary>The save file in this game's storage folder.</summary>
 		public string SaveFile
 		{
-			get { return Path.Combine(StorageFolder, "OTO Saved Game", "otodata.xml"); }
+			get { return SaveFileIn(StorageFolder); }
 		}
 
 		public void ForgetCues()
@@ -245,8 +251,8 @@ namespace Boost.Tests
 			Frame();
 		}
 
-		/// <summary>Main menu "play", the lobby (pads 2.. join, all ready), the level's item and the difficulty; then the countdown and play.</summary>
-		public void ToSession(int players, int item, int difficultyDowns = 0, bool signIn = false, bool play = true)
+		/// <summary>Main menu "play", then in the lobby pads 2.. join and everyone is ready; the level select shows.</summary>
+		public void ToLevelSelect(int players, bool signIn = false)
 		{
 			ToMainMenu();
 			Press(1, "A");
@@ -258,7 +264,14 @@ namespace Boost.Tests
 				Press(pad, "A");
 			for (int pad = 1; pad <= players; pad++)
 				Press(pad, "A");
+			UntilState<StateLobbyPickLevel>();
 			UntilScreen<ScreenLobbyPickLevel>();
+		}
+
+		/// <summary>The level select, the level's item and the difficulty; then the countdown and play.</summary>
+		public void ToSession(int players, int item, int difficultyDowns = 0, bool signIn = false, bool play = true)
+		{
+			ToLevelSelect(players, signIn);
 			Screen levels = Screen;
 			for (int i = 0; i < item; i++)
 				Press(1, "DPadDown");

@@ -199,7 +199,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner(trialMode: false))
 			{
-				ToLevelSelect(game, 1);
+				game.ToLevelSelect(1);
 				Assert.Equal(4, Screen(game).MenuOptionCount);
 				game.Press(1, "DPadDown");
 				Pick(game);
@@ -227,7 +227,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner())
 			{
-				ToLevelSelect(game, 2);
+				game.ToLevelSelect(2);
 				Assert.Equal(2, Screen(game).MenuOptionCount);
 				game.Press(1, "A");
 				game.UntilState<StateGameStart>();
@@ -249,7 +249,7 @@ namespace Boost.Tests
 		{
 			using (var game = new GameRunner(trialMode: trial))
 			{
-				ToLevelSelect(game, players);
+				game.ToLevelSelect(players);
 				for (int i = 0; i < downs; i++)
 					game.Press(1, "DPadDown");
 				Pick(game);
@@ -275,19 +275,7 @@ namespace Boost.Tests
 		static void ToLobbyState(GameRunner game)
 		{
 			game.UntilState<StateLobby>();
-			game.Until(() => Globals.Controllers[0].Target == game.State, 10, "the lobby");
-		}
-
-		// Pads 2.. join, then everyone is ready.
-		static void ToLevelSelect(GameRunner game, int players)
-		{
-			ToLobby(game);
-			for (int pad = 2; pad <= players; pad++)
-				game.Press(pad, "A");
-			for (int pad = 1; pad <= players; pad++)
-				game.Press(pad, "A");
-			game.UntilState<StateLobbyPickLevel>();
-			game.UntilMenu();
+			game.UntilStateListens(1);
 		}
 
 		// A and the next screen.

@@ -123,7 +123,7 @@ namespace Boost.Tests
 				game.UntilState<StateMenu>();
 			}
 
-			XElement options = XDocument.Load(SaveFile(folder)).Root.Element("options");
+			XElement options = XDocument.Load(GameRunner.SaveFileIn(folder)).Root.Element("options");
 			Assert.Equal("false", (string)options.Element("vibration").Attribute("enabled"));
 			Assert.Equal(0.75f, (float)options.Element("soundvolume").Attribute("value"), 2);
 
@@ -198,7 +198,7 @@ namespace Boost.Tests
 		public void MedalsShouldersDoNothingWhileTheSaveIsStillLoading()
 		{
 			string folder = GameRunner.SaveFolder();
-			string file = SaveFile(folder);
+			string file = GameRunner.SaveFileIn(folder);
 			// a named pipe: the storage thread's read waits until the test writes the save
 			Process.Start(new ProcessStartInfo("mkfifo") { ArgumentList = { file } }).WaitForExit();
 			using (var game = new GameRunner(storageFolder: folder))
@@ -268,7 +268,7 @@ namespace Boost.Tests
 				game.Until(() => game.Game.IsQuitting, 10, "quit");
 				Assert.Same(Pages.QuitFadeOut, game.Screen);
 			}
-			Assert.Contains("enabled=\"false\"", File.ReadAllText(SaveFile(folder)));
+			Assert.Contains("enabled=\"false\"", File.ReadAllText(GameRunner.SaveFileIn(folder)));
 		}
 
 		[Fact]
@@ -352,11 +352,6 @@ namespace Boost.Tests
 		static AccountData ShownAccount(GameRunner game)
 		{
 			return GameRunner.Field<AccountData>(GameRunner.Field<object>(game.State, "screen"), "account");
-		}
-
-		static string SaveFile(string folder)
-		{
-			return Path.Combine(folder, "OTO Saved Game", "otodata.xml");
 		}
 	}
 }

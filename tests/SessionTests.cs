@@ -9,7 +9,7 @@ namespace Boost.Tests
 {
 	public class SessionTests
 	{
-		const string Marketplace = "Marketplace: the store can't be reached; nothing bought, the game stays in trial mode";
+		internal const string Marketplace = "Marketplace: the store can't be reached; nothing bought, the game stays in trial mode";
 
 		static void Down(GameRunner game, int pad, int times)
 		{
